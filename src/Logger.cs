@@ -1,0 +1,90 @@
+using System;
+
+namespace Peripheral_FX
+{
+    public static class Logger
+    {
+        /// <summary>
+        /// Highest level still written; lower numbers are more severe, so 3 lets everything through
+        /// and 0 keeps only errors.
+        /// </summary>
+        public static int LogLevel = 3;
+
+        public static void WriteLine(int level, string message)
+        {
+            // Levels above the threshold are dropped before any formatting or UI work.
+            if (level > LogLevel)
+                return;
+
+            string lineHeader = "";
+
+            switch (level)
+            {
+                // A level outside 0 to 3 that passes the filter keeps an empty header.
+                case 0: lineHeader = "Error   :"; break;
+                case 1: lineHeader = "Warning :"; break;
+                case 2: lineHeader = "Info    :"; break;
+                case 3: lineHeader = "Debug   :"; break;
+            }
+
+            if (Engine.Properties.AppMainWindow != null)
+            {
+                if (Engine.Properties.AppMainWindow.LogTextBox != null)
+                {
+                    // Invoke blocks the calling thread until the UI thread appends, so lines keep
+                    // their order; calling from a thread that holds the UI thread waiting would
+                    // deadlock.
+                    Engine.Properties.AppMainWindow.Dispatcher.Invoke(() =>
+                    {
+                        Engine.Properties.AppMainWindow.LogTextBox.AppendText(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + message + "\r\n");
+                        Engine.Properties.AppMainWindow.LogTextBox.Focus();
+                        // Moving the caret to the end and scrolling keeps the newest line visible.
+                        Engine.Properties.AppMainWindow.LogTextBox.CaretIndex = Engine.Properties.AppMainWindow.LogTextBox.Text.Length;
+                        Engine.Properties.AppMainWindow.LogTextBox.ScrollToEnd();
+                    });
+                }
+            }
+            Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + message);
+        }
+
+        public static void WriteLineMultiple(int level, string message)
+        {
+            if (level > LogLevel)
+                return;
+
+            string lineHeader = "";
+
+            switch (level)
+            {
+                case 0: lineHeader = "Error   :"; break;
+                case 1: lineHeader = "Warning :"; break;
+                case 2: lineHeader = "Info    :"; break;
+                case 3: lineHeader = "Debug   :"; break;
+            }
+
+
+            // Folds CRLF into CR so one split handles both CRLF and bare CR; each piece becomes
+            // its own timestamped line, and a trailing break yields an empty final line.
+            message = message.Replace("\r\n", "\r");
+            string[] MutipleMessages = message.Split('\r');
+
+            foreach (string msg in MutipleMessages)
+            {
+                if (Engine.Properties.AppMainWindow != null)
+                {
+                    if (Engine.Properties.AppMainWindow.LogTextBox != null)
+                    {
+                        Engine.Properties.AppMainWindow.Dispatcher.Invoke(() =>
+                        {
+                            Engine.Properties.AppMainWindow.LogTextBox.AppendText(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + msg + "\r\n");
+                            Engine.Properties.AppMainWindow.LogTextBox.Focus();
+                            Engine.Properties.AppMainWindow.LogTextBox.CaretIndex = Engine.Properties.AppMainWindow.LogTextBox.Text.Length;
+                            Engine.Properties.AppMainWindow.LogTextBox.ScrollToEnd();
+                        });
+                    }
+                }
+                Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + msg);
+            }
+        }
+    }
+}
