@@ -27,23 +27,10 @@ namespace Peripheral_FX
                 case 3: lineHeader = "Debug   :"; break;
             }
 
-            if (Engine.Properties.AppMainWindow != null)
-            {
-                if (Engine.Properties.AppMainWindow.LogTextBox != null)
-                {
-                    // Invoke blocks the calling thread until the UI thread appends, so lines keep
-                    // their order; calling from a thread that holds the UI thread waiting would
-                    // deadlock.
-                    Engine.Properties.AppMainWindow.Dispatcher.Invoke(() =>
-                    {
-                        Engine.Properties.AppMainWindow.LogTextBox.AppendText(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + message + "\r\n");
-                        Engine.Properties.AppMainWindow.LogTextBox.Focus();
-                        // Moving the caret to the end and scrolling keeps the newest line visible.
-                        Engine.Properties.AppMainWindow.LogTextBox.CaretIndex = Engine.Properties.AppMainWindow.LogTextBox.Text.Length;
-                        Engine.Properties.AppMainWindow.LogTextBox.ScrollToEnd();
-                    });
-                }
-            }
+            // The log box is a WPF control, and WPF runs on Windows only. It is written in a
+            // method of its own, so this one compiles where WPF can't be loaded.
+            if (OperatingSystem.IsWindows())
+                WriteToLogTextBox(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + message + "\r\n");
             Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + message);
         }
 
@@ -70,20 +57,31 @@ namespace Peripheral_FX
 
             foreach (string msg in MutipleMessages)
             {
-                if (Engine.Properties.AppMainWindow != null)
-                {
-                    if (Engine.Properties.AppMainWindow.LogTextBox != null)
-                    {
-                        Engine.Properties.AppMainWindow.Dispatcher.Invoke(() =>
-                        {
-                            Engine.Properties.AppMainWindow.LogTextBox.AppendText(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + msg + "\r\n");
-                            Engine.Properties.AppMainWindow.LogTextBox.Focus();
-                            Engine.Properties.AppMainWindow.LogTextBox.CaretIndex = Engine.Properties.AppMainWindow.LogTextBox.Text.Length;
-                            Engine.Properties.AppMainWindow.LogTextBox.ScrollToEnd();
-                        });
-                    }
-                }
+                if (OperatingSystem.IsWindows())
+                    WriteToLogTextBox(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + msg + "\r\n");
                 Console.WriteLine(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + msg);
+            }
+        }
+    
+
+        private static void WriteToLogTextBox(string line)
+        {
+            if (Engine.Properties.AppMainWindow != null)
+            {
+                if (Engine.Properties.AppMainWindow.LogTextBox != null)
+                {
+                    // Invoke blocks the calling thread until the UI thread appends, so lines keep
+                    // their order; calling from a thread that holds the UI thread waiting would
+                    // deadlock.
+                    Engine.Properties.AppMainWindow.Dispatcher.Invoke(() =>
+                    {
+                        Engine.Properties.AppMainWindow.LogTextBox.AppendText(line);
+                        Engine.Properties.AppMainWindow.LogTextBox.Focus();
+                        // Moving the caret to the end and scrolling keeps the newest line visible.
+                        Engine.Properties.AppMainWindow.LogTextBox.CaretIndex = Engine.Properties.AppMainWindow.LogTextBox.Text.Length;
+                        Engine.Properties.AppMainWindow.LogTextBox.ScrollToEnd();
+                    });
+                }
             }
         }
     }

@@ -1,7 +1,6 @@
 using Microsoft.Win32;
 using Peripheral_FX.DeviceManager.XmlClasses;
 using Peripheral_FX.Engine;
-using Peripheral_FX.Engine.XmlProfile.IDiscriminatedNodes;
 using Peripheral_FX.Windows;
 using System;
 using System.Collections.Generic;

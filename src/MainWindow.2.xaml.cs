@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using Xceed.Wpf.Toolkit;
+using BooleanToVisibilityConverter = Peripheral_FX.Styles.BooleanToVisibilityConverter;
 
 namespace Peripheral_FX
 {

@@ -1,8 +1,7 @@
 using Microsoft.Win32;
 using NAudio.Wave;
 using Peripheral_FX.Engine;
-using Peripheral_FX.Engine.LayerInputs;
-using Peripheral_FX.Engine.XmlProfile;
+using static Peripheral_FX.Engine.XmlProfile;
 using System;
 using System.Collections.Generic;
 using System.IO;

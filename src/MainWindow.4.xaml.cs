@@ -20,11 +20,8 @@ using System.Windows.Media;
 using Microsoft.Win32;
 using Xceed.Wpf.Toolkit;
 using NAudio.CoreAudioApi;
-using Peripheral_FX.Games;
-using Peripheral_FX.Games.WinAPI;
 using Peripheral_FX.Engine;
 using static Peripheral_FX.Engine.Properties;
-using Peripheral_FX.Engine.PluginSDK;
 using Peripheral_FX.Windows;
 using Peripheral_FX.Styles;
 using MessageBox = System.Windows.MessageBox;
@@ -692,7 +689,7 @@ namespace Peripheral_FX
                     // Stored before loading so the unlock branch can restore it. If no lock
                     // profile is set, this stays empty and unlock passes an empty name to
                     // LoadProfile.
-                    ProfileBeforeLockSwitch = CurrentProfile.Name;
+                    ProfileBeforeLockSwitch = CurrentProfile.ProfileName;
                     if (ProfileBeforeIdleSwitch != "")
                     {
                         // We don't want to go back to the idle profile if we switch profiles when we idled and then went away while still idle
@@ -724,7 +721,7 @@ namespace Peripheral_FX
                     // We are idle
                     if (ProfileBeforeLockSwitch == "" && ProfileBeforeIdleSwitch == "") // We don't want to conflict with the profile switch when we lock
                     {
-                        ProfileBeforeIdleSwitch = CurrentProfile.Name; // Remember which profile we were using
+                        ProfileBeforeIdleSwitch = CurrentProfile.ProfileName; // Remember which profile we were using
                         // This loop runs on a pool thread, so the profile load is marshalled to
                         // the UI thread. Invoke blocks until the load finishes, so the next pass
                         // sees the new profile.

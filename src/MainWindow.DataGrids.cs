@@ -2,8 +2,7 @@ namespace Peripheral_FX
 {
     using DeviceManager.XmlClasses;
     using Peripheral_FX.Engine;
-    using Peripheral_FX.Engine.XmlProfile;
-    using Peripheral_FX.Engine.XmlProfile.IDiscriminatedNodes.Effects;
+    using static Peripheral_FX.Engine.XmlProfile;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -1,10 +1,6 @@
-using Peripheral_FX.Controls;
-using Peripheral_FX.Effects;
-using Peripheral_FX.Effects.Effects;
 using Peripheral_FX.Engine;
 using static Peripheral_FX.Engine.Properties;
-using Peripheral_FX.Engine.Layers;
-using Peripheral_FX.Engine.Renderer;
+using static Peripheral_FX.Engine.Renderer;
 using Peripheral_FX.Styles;
 using Peripheral_FX.Windows;
 using ColourPicker;
@@ -52,7 +48,6 @@ namespace Peripheral_FX {
         private ObservableCollection<Button> DeviceButtons { get; set; }
         public ObservableCollection<ListProfile> Profiles { get; set; }
         private ObservableCollection<ListTheme> Themes { get; set; }
-        private List<ThemeControl> ThemeControls { get; set; }
 
         private RenderDevice SelectedRenderDevice { get; set; }
 
@@ -228,7 +223,7 @@ namespace Peripheral_FX {
             SFftSize.Items.Add("4096");
             SFftSize.Items.Add("8192");
 
-            int IndexOfFftSize = SFftSize.Items.IndexOf(Settings.FftSize);
+            int IndexOfFftSize = SFftSize.Items.IndexOf(Settings.FftSize.ToString());
 
             if (IndexOfFftSize == -1)
             {

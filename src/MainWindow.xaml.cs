@@ -25,14 +25,9 @@ using System.Windows.Shell;
 using Peripheral_FX.DeviceManager;
 using Peripheral_FX.DeviceManager.HidDevices;
 using Peripheral_FX.DeviceManager.XmlClasses;
-using Peripheral_FX.Effects.Examples;
-using Peripheral_FX.Effects.Types;
-using Peripheral_FX.Effects.Types.VUMeterNative;
 using Peripheral_FX.Engine;
-using Peripheral_FX.Engine.Enums;
-using Peripheral_FX.Engine.Properties;
-using Peripheral_FX.Engine.Renderer;
-using Peripheral_FX.Extensions;
+using static Peripheral_FX.Engine.Properties;
+using static Peripheral_FX.Engine.Renderer;
 using Rectangle = System.Windows.Shapes.Rectangle;
 using Path = System.Windows.Shapes.Path;
 using Image = System.Windows.Controls.Image;
@@ -51,7 +46,7 @@ namespace Peripheral_FX
 			var keepValue = Settings.EnableLivePreview;
 			Settings.EnableLivePreview = false;
 
-			var device = Settings.Devices.CorsairDevices.FirstOrDefault(x => x.Name == Settings.SelectedDeviceName);
+			var device = Engine.Properties.Devices.CorsairDevices.FirstOrDefault(x => x.Name == Engine.Properties.SelectedDeviceName);
 
 			if (device == null)
 			{
@@ -262,7 +257,7 @@ namespace Peripheral_FX
 			DeviceButtons = new ObservableCollection<Button>();
 			int deviceCount = 0;
 
-			foreach (var device in Settings.HidDevices.Corsair)
+			foreach (var device in Engine.Properties.HidDevices.Corsair)
 			{
 				var button = new Button
 				{
@@ -364,19 +359,19 @@ namespace Peripheral_FX
 		{
 			if (LayersListBox.SelectedIndex != -1)
 			{
-				var dev = Settings.Renderer.Devices.FirstOrDefault(x => x.Device.Name == Settings.SelectedDeviceName);
+				var dev = Engine.Properties.Renderer.Devices.FirstOrDefault(x => x.Device.Name == Engine.Properties.SelectedDeviceName);
 				var list = dev.Profile.Layer[LayersListBox.SelectedIndex].Effect.SelectedKeys.ToList();
 
 				Keys thisKeyId;
 				if (Enum.TryParse(thisKey.Tag.ToString(), out thisKeyId))
 				{
-					// Mouse and mouse-pad selections store the key's position in layout 0, not its
-					// Keys value; keyboards store the Keys value itself. LiveUpdate reads Rendered
-					// by the same rules.
-					if (Settings.Devices.CorsairDevices[Settings.SelectedDeviceId].Type == DeviceType.Mouse || Settings.Devices.CorsairDevices[Settings.SelectedDeviceId].Type == DeviceType.Mousepad)
+					// Selections on every device but a keyboard store the key's position in layout 0,
+					// not its Keys value; keyboards store the Keys value itself. LiveUpdate reads
+					// Rendered by the same rules.
+					if (Engine.Properties.Devices.CorsairDevices[Engine.Properties.SelectedDeviceId].Type != DeviceType.Keyboard)
 					{
 						var thisKeyId2 = (Keys)Enum.Parse(typeof(Keys), thisKey.Tag.ToString());
-						int selectedIndex = Array.FindIndex(Settings.Devices.CorsairDevices[Settings.SelectedDeviceId].layout[0].key, x => x.id == (int)thisKeyId2);
+						int selectedIndex = Array.FindIndex(Engine.Properties.Devices.CorsairDevices[Engine.Properties.SelectedDeviceId].layout[0].key, x => x.id == (int)thisKeyId2);
 
 						// When the key is already in the state asked for, nothing is written back.
 						if (list.Contains(selectedIndex) && add == false)
@@ -458,10 +453,10 @@ namespace Peripheral_FX
 						{
 							// For pointer-style devices, Rendered is indexed by position in layout
 							// 0, matching how DeviceKey_ToggleState stores their keys.
-							int index = Array.FindIndex(Settings.Devices.CorsairDevices[Settings.SelectedDeviceId].layout[0].key, x => x.id == id);
+							int index = Array.FindIndex(Engine.Properties.Devices.CorsairDevices[Engine.Properties.SelectedDeviceId].layout[0].key, x => x.id == id);
 							if (index != -1)
 							{
-								var corsairKey = Settings.Devices.CorsairDevices[Settings.SelectedDeviceId].layout[0].key[index];
+								var corsairKey = Engine.Properties.Devices.CorsairDevices[Engine.Properties.SelectedDeviceId].layout[0].key[index];
 								var pixel = dev.Rendered[index];
 								if (rect.Tag.ToString() == corsairKey.name)
 								{
@@ -480,13 +475,13 @@ namespace Peripheral_FX
 			if (found != null)
 			{
 				// "Device12" becomes index 12: the text after the first six characters is parsed.
-				Settings.SelectedDeviceId = Int32.Parse(found.Name.Substring(6, found.Name.Length - 6));
-				Settings.SelectedDeviceName = found.Content.ToString();
+				Engine.Properties.SelectedDeviceId = Int32.Parse(found.Name.Substring(6, found.Name.Length - 6));
+				Engine.Properties.SelectedDeviceName = found.Content.ToString();
 
 				int deviceViewCount;
 				LoadDeviceImage(out deviceViewCount);
 
-				var selectedHid = Settings.HidDevices.Corsair.First(x => x.Name == (string)((Button)sender).Content);
+				var selectedHid = Engine.Properties.HidDevices.Corsair.First(x => x.Name == (string)((Button)sender).Content);
 				if (selectedHid.Type == DeviceType.Mouse)
 				{
 					DeviceViewChangeGrid.Visibility = Visibility.Visible;
@@ -537,7 +532,7 @@ namespace Peripheral_FX
 		{
 			if (LayersListBox.SelectedIndex != -1)
 			{
-				var dev = Settings.Renderer.Devices.FirstOrDefault(x => x.Device.Name == Settings.SelectedDeviceName);
+				var dev = Engine.Properties.Renderer.Devices.FirstOrDefault(x => x.Device.Name == Engine.Properties.SelectedDeviceName);
 				var list = dev.Profile.Layer[LayersListBox.SelectedIndex].Effect.SelectedKeys.ToList();
 
 				// The keys as they were when the drag began are kept so the drag can be worked out

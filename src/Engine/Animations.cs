@@ -414,7 +414,7 @@ namespace Peripheral_FX.Engine
                 }
                 else
                 {
-                    Logger.WriteLine(Logger.Level.Warning, $"The center of the selected effect was set to: {layer.Color.Center}. This value is incorrect, so it has been changed to: Device.");
+                    Logger.WriteLine(LoggingLevel.Warning, $"The center of the selected effect was set to: {layer.Color.Center}. This value is incorrect, so it has been changed to: Device.");
                     layer.Color.Center = "Device";
                     centerX = dev.physical.width / 2.0;
                     centerY = dev.physical.height / 2.0;

@@ -372,14 +372,22 @@ namespace Peripheral_FX.Engine
 
             if (Properties.SelectedDeviceName == dev.Device.Name && Properties.Settings.EnableLivePreview)
             {
-                // The local copy fixes which device the async UI callback shows.
-                RenderDevice thisDevice = dev;
-                // InvokeAsync queues the preview on the UI thread without blocking the render
-                // thread.
-                Properties.AppMainWindow.Dispatcher.InvokeAsync(() => { Properties.AppMainWindow.LiveUpdate(thisDevice); });
+                ShowLivePreview(dev);
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Kept apart from Render, so the render loop compiles where WPF can't be loaded.
+        /// </summary>
+        private void ShowLivePreview(RenderDevice dev)
+        {
+            // The local copy fixes which device the async UI callback shows.
+            RenderDevice thisDevice = dev;
+            // InvokeAsync queues the preview on the UI thread without blocking the render
+            // thread.
+            Properties.AppMainWindow.Dispatcher.InvokeAsync(() => { Properties.AppMainWindow.LiveUpdate(thisDevice); });
         }
 
         /// <summary>
