@@ -111,7 +111,7 @@ namespace Peripheral_FX {
             CommandBindings.Add(new CommandBinding(SystemCommands.RestoreWindowCommand, OnRestoreWindow, OnCanResizeWindow));
 
             // Load and initialize audio devices here
-            Audio.LoadDevices(false);
+            Engine.Properties.Audio.LoadDevices(false);
 
             // System Tray
             SystemTrayContextMenu = FindResource("STContextMenu") as System.Windows.Controls.ContextMenu;
@@ -283,8 +283,8 @@ namespace Peripheral_FX {
 
             ApplicationRunning = false;
 
-            if (Audio != null)
-                Audio.Stop();
+            if (Engine.Properties.Audio != null)
+                Engine.Properties.Audio.Stop();
 
             // Save window size into settings
             Settings.WindowWidth = (int)Width;
@@ -306,8 +306,8 @@ namespace Peripheral_FX {
         {
             ApplicationRunning = false;
 
-            if (Audio != null)
-                Audio.Stop();
+            if (Engine.Properties.Audio != null)
+                Engine.Properties.Audio.Stop();
 
             System.Threading.Thread.Sleep(1000);
 
@@ -316,7 +316,7 @@ namespace Peripheral_FX {
             Devices.InitializeAllDeviceResources();
             ShowLoadedDevices();
             DeviceOutput.StartThread();
-            Audio.LoadDevices(false);
+            Engine.Properties.Audio.LoadDevices(false);
 
             // Reload current profile if applicable
             if (CurrentProfile != null && CurrentProfile.ProfileName != "")
