@@ -634,13 +634,17 @@ namespace Peripheral_FX
         
         private void SSwitchProfileWhenIdleComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // SelectedItem is cast straight to ListProfile, so a selection change that leaves
-            // nothing selected throws here.
+            // Rebinding the profile list (after a profile is deleted or overwritten) leaves
+            // nothing selected, and there is no profile to take then.
+            if (SSwitchProfileWhenIdleComboBox.SelectedItem == null)
+                return;
             Settings.SwitchProfileWhenIdleProfile = ((ListProfile)SSwitchProfileWhenIdleComboBox.SelectedItem).Name;
         }
         
         private void SSwitchProfileWhenLockedComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (SSwitchProfileWhenLockedComboBox.SelectedItem == null)
+                return;
             Settings.SwitchProfileWhenLockedProfile = ((ListProfile)SSwitchProfileWhenLockedComboBox.SelectedItem).Name;
         }
         

@@ -62,61 +62,31 @@ namespace Peripheral_FX.DeviceManager
 
         private void SendFrame()
         {
-            List<Renderer.RenderDevice> devices;
-            HashSet<IntPtr> openHandles;
-            try
-            {
-                devices = new List<Renderer.RenderDevice>(Engine.Properties.Renderer.Devices);
-                openHandles = new HashSet<IntPtr>(Engine.Properties.HidDevices.Corsair.Select(x => x.Handle));
-            }
-            catch (Exception)
-            {
-                // A list changed while it was copied: try again next frame.
-                return;
-            }
-
-            foreach (Renderer.RenderDevice dev in devices)
+            foreach (Renderer.RenderDevice dev in Engine.Properties.Renderer.Devices.ToList())
             {
                 // Taken once: the render thread replaces Rendered with every frame.
-                List<Pixel> rendered = dev?.Rendered;
-                if (dev == null || dev.Handle == IntPtr.Zero || rendered == null || dev.Device == null)
+                List<Pixel> rendered = dev.Rendered;
+                if (dev.Handle == IntPtr.Zero || rendered == null)
                 {
                     continue;
                 }
 
-                // A render device made before the last device search may still hold a handle that
-                // has been closed since, and whose value may now belong to something else.
-                if (!openHandles.Contains(dev.Handle))
+                bool sent = true;
+                foreach (byte[] report in BuildReports(dev.Device.Type, rendered))
                 {
-                    continue;
-                }
-
-                try
-                {
-                    bool sent = true;
-                    foreach (byte[] report in BuildReports(dev.Device.Type, rendered))
+                    if (!WriteFile(dev.Handle, report, report.Length, out int written, IntPtr.Zero))
                     {
-                        if (!WriteFile(dev.Handle, report, report.Length, out int written, IntPtr.Zero))
+                        sent = false;
+                        if (FailingHandles.Add(dev.Handle))
                         {
-                            sent = false;
-                            if (FailingHandles.Add(dev.Handle))
-                            {
-                                Logger.WriteLine(1, "Couldn't send colours to " + dev.Device.Name + ": " + new Win32Exception(Marshal.GetLastWin32Error()).Message);
-                            }
-                            break;
+                            Logger.WriteLine(1, "Couldn't send colours to " + dev.Device.Name + ": " + new Win32Exception(Marshal.GetLastWin32Error()).Message);
                         }
-                    }
-                    if (sent)
-                    {
-                        FailingHandles.Remove(dev.Handle);
+                        break;
                     }
                 }
-                catch (Exception e)
+                if (sent)
                 {
-                    if (FailingHandles.Add(dev.Handle))
-                    {
-                        Logger.WriteLine(0, "Couldn't send colours to " + dev.Device.Name + ": " + e.Message);
-                    }
+                    FailingHandles.Remove(dev.Handle);
                 }
             }
         }
@@ -139,10 +109,6 @@ namespace Peripheral_FX.DeviceManager
         public static List<byte[]> BuildReports(DeviceType type, List<Pixel> rendered)
         {
             List<byte[]> reports = new List<byte[]>();
-            if (rendered == null)
-            {
-                return reports;
-            }
 
             switch (type)
             {
@@ -163,7 +129,7 @@ namespace Peripheral_FX.DeviceManager
             byte[][] planes = { new byte[KeyboardPlaneLength], new byte[KeyboardPlaneLength], new byte[KeyboardPlaneLength] };
             foreach (Pixel pixel in rendered)
             {
-                if (pixel == null || pixel.Color == null || pixel.KeyID < 0 || pixel.KeyID >= KeyboardPlaneLength)
+                if (pixel.KeyID < 0 || pixel.KeyID >= KeyboardPlaneLength)
                 {
                     continue;
                 }
@@ -210,10 +176,6 @@ namespace Peripheral_FX.DeviceManager
             for (int i = 0; i < zoneCount; i++)
             {
                 Pixel pixel = rendered[i];
-                if (pixel == null || pixel.Color == null)
-                {
-                    continue;
-                }
                 report[5 + i * 3] = Scale(pixel.Color.Red, pixel.Color.Alpha);
                 report[6 + i * 3] = Scale(pixel.Color.Green, pixel.Color.Alpha);
                 report[7 + i * 3] = Scale(pixel.Color.Blue, pixel.Color.Alpha);

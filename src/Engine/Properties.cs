@@ -54,7 +54,8 @@ namespace Peripheral_FX.Engine
             catch (Exception e)
             {
                 Logger.WriteLine(0, "Failed to load the settings from " + SettingsPath + ": " + e.Message);
-                return new XmlSettings();
+                // Zero frame rates would make the loops sleep for weeks, and a zero size hides the window.
+                return new XmlSettings() { RenderFramerate = 30, OutputFramerate = 30, FftSize = 1024, WindowWidth = 1280, WindowHeight = 720, LastTheme = "Dark" };
             }
         }
 

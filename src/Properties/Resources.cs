@@ -14,8 +14,7 @@ namespace Peripheral_FX.Properties
         private const string CorsairLogoTransparentName = "CorsairLogoTransparent.ico";
 
         /// <summary>
-        /// The tray icon, a new Icon on each call. Falls back to the system's application icon
-        /// when the resource is missing from the build.
+        /// The tray icon, a new Icon on each call.
         /// </summary>
         internal static Icon CorsairLogoTransparent
         {
@@ -23,11 +22,6 @@ namespace Peripheral_FX.Properties
             {
                 using (Stream stream = typeof(Resources).Assembly.GetManifestResourceStream(CorsairLogoTransparentName))
                 {
-                    if (stream == null)
-                    {
-                        return (Icon)SystemIcons.Application.Clone();
-                    }
-
                     // Icon reads the whole stream in its constructor, so the stream can close.
                     return new Icon(stream);
                 }

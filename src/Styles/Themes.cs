@@ -274,7 +274,7 @@ namespace Peripheral_FX.Styles
                         new XmlTheme.ThemeColor()
                         {
                             Key = "Label.Text.Error",
-                            Value = "FFFF0000"
+                            Value = "#FFFF0000"
                         },
                         new XmlTheme.ThemeColor()
                         {
