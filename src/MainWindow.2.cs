@@ -259,9 +259,19 @@ namespace Peripheral_FX
             // matches the file on disk.
             Engine.Properties.CurrentProfile = new Engine.Profile();
             Engine.Properties.CurrentProfile.SaveProfile(NewProfileName);
-            Engine.Properties.CurrentProfile.LoadProfile(AppDomain.CurrentDomain.BaseDirectory + "Profiles\\" + NewProfileName + ".xml"); //Reload the new profile
+            LoadProfile(NewProfileName); //Reload the new profile, with its layer list and cleared panels
+            ProfilesListBox.SelectedItem = Profiles.Last();
         }
         
+        /// <summary>
+        /// Drops the unsaved edits by loading the profile again from its file.
+        /// </summary>
+        private void CancelProfileButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (Engine.Properties.CurrentProfile.ProfileName == "") return;
+            LoadProfile(Engine.Properties.CurrentProfile.ProfileName);
+        }
+
         private void SaveProfileButton_Click(object sender, RoutedEventArgs e)
         {
             if (ProfilesListBox.SelectedIndex == -1) return;
@@ -319,6 +329,11 @@ namespace Peripheral_FX
                 }
                 Engine.Properties.CurrentProfile.ClearProfile();
                 ShowProfileLayers();
+                // ShowProfileLayers keeps the old binding while there is no profile data.
+                BindingOperations.ClearBinding(LayersListBox, ItemsControl.ItemsSourceProperty);
+                LayerPropertiesGrid.Children.Clear();
+                LayerEffectGrid.Children.Clear();
+                ColorSettingsGrid.Children.Clear();
 
                 // If live preview is on, this call switches it off.
                 if (Engine.Properties.Settings.EnableLivePreview)
@@ -441,7 +456,13 @@ namespace Peripheral_FX
             if (renderDevice != null)
             {
                 if (LayersListBox.SelectedIndex != -1)
+                {
                     Engine.Properties.CurrentProfile.DeleteLayer(renderDevice, LayersListBox.SelectedIndex);
+                    //Clear the deleted layer's properties
+                    LayerPropertiesGrid.Children.Clear();
+                    LayerEffectGrid.Children.Clear();
+                    ColorSettingsGrid.Children.Clear();
+                }
             }
             ProfileLock.SetLock(false);
         }

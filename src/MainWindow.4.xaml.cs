@@ -421,6 +421,7 @@ namespace Peripheral_FX
                     ((SolidColorBrush)FindResource(Control.BrushName)).Color = String2Color(tc.Value);
                 }
             }
+            Settings.LastTheme = lt.Name;
         }
         
         private Color String2Color(string s)
@@ -537,6 +538,10 @@ namespace Peripheral_FX
                     }
                 }
             }
+            // The default device is looked up in the list just bound. The setting is read rather
+            // than the box, whose binding follows SUseAudioInputDevice only after this handler.
+            if (SUseAudioInputDevice.IsChecked == true ? Settings.UseDefaultInputDevice : Settings.UseDefaultOutputDevice)
+                SUseDefaultAudioDevice_CheckChanged(null, null);
         }
         
         private void SAudioDevice_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -16,6 +16,16 @@ namespace Peripheral_FX
             }
         }
 
+        /// <summary>
+        /// With Minimize to tray on, a minimised window (the title-bar button, Start minimised,
+        /// Close to tray) is hidden; the tray's Show and double click bring it back.
+        /// </summary>
+        private void Window_StateChanged(object sender, System.EventArgs e)
+        {
+            if (Engine.Properties.Settings.MinimizeToTray && WindowState == WindowState.Minimized)
+                Hide();
+        }
+
         private void STShowMenuItem_Click(object sender, RoutedEventArgs e)
         {
             Show();

@@ -253,7 +253,15 @@ namespace Peripheral_FX {
             }
 
             // make sure to do any themes before we start adding lots of controls
-            Styles.Themes.LoadTheme(AppDomain.CurrentDomain.BaseDirectory + "Themes\\" + Settings.LastTheme + ".xml");
+            XmlTheme LoadedTheme = Styles.Themes.LoadTheme(AppDomain.CurrentDomain.BaseDirectory + "Themes\\" + Settings.LastTheme + ".xml");
+            if (LoadedTheme != null)
+            {
+                foreach (XmlTheme.ThemeColor tc in LoadedTheme.Color)
+                {
+                    if (TryFindResource(tc.Key + ".Brush") is SolidColorBrush ThemeBrush)
+                        ThemeBrush.Color = String2Color(tc.Value);
+                }
+            }
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -267,6 +275,9 @@ namespace Peripheral_FX {
 
             hsource = HwndSource.FromHwnd(hwnd);
             hsource.AddHook(new HwndSourceHook(WindowsAccent.WndProc));
+
+            // Start minimised set WindowState before the window had a handle, so no StateChanged came for it
+            Window_StateChanged(this, EventArgs.Empty);
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

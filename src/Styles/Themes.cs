@@ -75,9 +75,9 @@ namespace Peripheral_FX.Styles
 
             try
             {
-                // AppendAllText creates the file if it is missing. If the file already exists, the
-                // text is added to the end of it, which puts a second XML document into one file.
-                File.AppendAllText(path, themeData);
+                // WriteAllText creates the file if it is missing and replaces it if it exists, so
+                // the file always holds one XML document.
+                File.WriteAllText(path, themeData);
             }
             catch (Exception e)
             {

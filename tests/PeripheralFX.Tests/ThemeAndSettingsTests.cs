@@ -25,6 +25,19 @@ namespace PeripheralFX.Tests
         }
 
         [Fact]
+        public void ANewThemeSavedTwiceUnderOneNameLoadsWithItsColours()
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestTwice.xml");
+            string data = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><Theme><Color Key=\"Window.Background\">#FF2D2D30</Color></Theme>";
+
+            Themes.SaveTheme(path, data);
+            Themes.SaveTheme(path, data);
+            XmlTheme loaded = Themes.LoadTheme(path);
+
+            Assert.Contains(loaded.Color, c => c.Key == "Window.Background" && c.Value == "#FF2D2D30");
+        }
+
+        [Fact]
         public void OnlyTheDarkThemeIsBuiltInAndAMissingThemeIsNull()
         {
             Assert.Null(Themes.NewDefaultTheme("Light"));
