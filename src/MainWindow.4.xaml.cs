@@ -674,11 +674,14 @@ namespace Peripheral_FX
             {
                 Logger.WriteLine(2, "Starting idle watcher.");
                 RunIdleWatcher = true;
-                // Each time the box is checked a new watcher task starts. A task that is still
-                // running from a quick off/on toggle keeps going, because RunIdleWatcher is true
-                // again before it checks the flag.
-                IdleWatcherTask = new Task(() => IdleWatcher());
-                IdleWatcherTask.Start();
+                // A task that is still running from a quick off/on toggle keeps going, because
+                // RunIdleWatcher is true again before it checks the flag, so a new one starts only
+                // when none runs.
+                if (IdleWatcherTask == null || IdleWatcherTask.IsCompleted)
+                {
+                    IdleWatcherTask = new Task(() => IdleWatcher());
+                    IdleWatcherTask.Start();
+                }
             }
             else
             {

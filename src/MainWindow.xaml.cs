@@ -108,7 +108,7 @@ namespace Peripheral_FX
 			// Create source
 			BitmapImage bi = new BitmapImage();
 			// BitmapImage.StreamSource must be set in a BeginInit/EndInit block
-			using (var stream = new FileStream(devicePath, FileMode.Open))
+			using (var stream = new FileStream(devicePath, FileMode.Open, FileAccess.Read))
 			{
 				bi.BeginInit();
 				bi.StreamSource = stream;
@@ -554,8 +554,8 @@ namespace Peripheral_FX
 				// the space the key shapes are drawn in.
 				DeviceMouseDownPointHidden = e.GetPosition(DeviceImageGrid);
 
-				Canvas.SetLeft(DeviceSelectionBoxHidden, DeviceMouseDownPoint.X);
-				Canvas.SetTop(DeviceSelectionBoxHidden, DeviceMouseDownPoint.Y);
+				Canvas.SetLeft(DeviceSelectionBoxHidden, DeviceMouseDownPointHidden.X);
+				Canvas.SetTop(DeviceSelectionBoxHidden, DeviceMouseDownPointHidden.Y);
 
 				DeviceSelectionBoxHidden.Width = 0;
 				DeviceSelectionBoxHidden.Height = 0;

@@ -355,9 +355,7 @@ namespace Peripheral_FX.Engine
                         Renderer.FadeKey key = SpectroKeys.FirstOrDefault(x => x.Key == i);
                         if (key != null)
                         {
-                            // Unlike the other effects, a matched spectro key gets mainColor
-                            // unfaded. Only keys with no match are blanked.
-                            newPixList.Add(new Pixel(layer.Pixels[i], mainColor));
+                            newPixList.Add(new Pixel(layer.Pixels[i], new LColor(key.Alpha(mainColor.Alpha), mainColor.Red, mainColor.Green, mainColor.Blue)));
                         }
                         else
                         {

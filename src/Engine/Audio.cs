@@ -279,10 +279,13 @@ namespace Peripheral_FX.Engine
                     return;
                 }
 
-                // Convert raw bytes to float samples.
-                for (int i = 0; i < e.BytesRecorded; i += WasapiCapture.WaveFormat.BlockAlign)
+                // Convert raw bytes to float samples, one frame of BlockAlign bytes at a time. A mono
+                // frame gives its one sample as both channels.
+                int bytesPerSample = WasapiCapture.WaveFormat.BitsPerSample / 8;
+                int rightOffset = WasapiCapture.WaveFormat.Channels > 1 ? bytesPerSample : 0;
+                for (int i = 0; i + WasapiCapture.WaveFormat.BlockAlign <= e.BytesRecorded; i += WasapiCapture.WaveFormat.BlockAlign)
                 {
-                    Samples.Add(BitConverter.ToSingle(e.Buffer, i), BitConverter.ToSingle(e.Buffer, (i + 4)));
+                    Samples.Add(ReadSample(e.Buffer, i, bytesPerSample), ReadSample(e.Buffer, i + rightOffset, bytesPerSample));
                 }
                 RequestCalculateFft = false;
             };
@@ -298,6 +301,15 @@ namespace Peripheral_FX.Engine
             }
 
             Logger.WriteLine(2, "Started audio capture");
+        }
+
+        /// <summary>
+        /// 16-bit samples are PCM, scaled to -1..1; 32-bit samples are IEEE floats, as WASAPI's
+        /// shared mix format gives them.
+        /// </summary>
+        private static float ReadSample(byte[] buffer, int offset, int bytesPerSample)
+        {
+            return bytesPerSample == 2 ? BitConverter.ToInt16(buffer, offset) / 32768f : BitConverter.ToSingle(buffer, offset);
         }
 
         /// <summary>

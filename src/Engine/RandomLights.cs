@@ -92,15 +92,12 @@ namespace Peripheral_FX.Engine
                         {
                             Pixel.LColor startColorLower = new Pixel.LColor(layer.Color.RLStartColorLower);
                             Pixel.LColor startColorUpper = new Pixel.LColor(layer.Color.RLStartColorUpper);
-                            // Random.Next excludes its upper bound, so the upper channel value is
-                            // never produced. For example, bounds of 0 and 255 give values from 0
-                            // to 254. Equal bounds return that value, and a lower bound above the
-                            // upper bound throws.
+                            // Each channel is picked between its two bounds, both included.
                             startColor = System.Windows.Media.Color.FromArgb(
-                                (byte)randomer.Next(startColorLower.Alpha, startColorUpper.Alpha),
-                                (byte)randomer.Next(startColorLower.Red, startColorUpper.Red),
-                                (byte)randomer.Next(startColorLower.Green, startColorUpper.Green),
-                                (byte)randomer.Next(startColorLower.Blue, startColorUpper.Blue));
+                                RandomChannel(randomer, startColorLower.Alpha, startColorUpper.Alpha),
+                                RandomChannel(randomer, startColorLower.Red, startColorUpper.Red),
+                                RandomChannel(randomer, startColorLower.Green, startColorUpper.Green),
+                                RandomChannel(randomer, startColorLower.Blue, startColorUpper.Blue));
                         }
 
                         // Determine the end color.
@@ -114,10 +111,10 @@ namespace Peripheral_FX.Engine
                             Pixel.LColor endColorLower = new Pixel.LColor(layer.Color.RLEndColorLower);
                             Pixel.LColor endColorUpper = new Pixel.LColor(layer.Color.RLEndColorUpper);
                             endColor = System.Windows.Media.Color.FromArgb(
-                                (byte)randomer.Next(endColorLower.Alpha, endColorUpper.Alpha),
-                                (byte)randomer.Next(endColorLower.Red, endColorUpper.Red),
-                                (byte)randomer.Next(endColorLower.Green, endColorUpper.Green),
-                                (byte)randomer.Next(endColorLower.Blue, endColorUpper.Blue));
+                                RandomChannel(randomer, endColorLower.Alpha, endColorUpper.Alpha),
+                                RandomChannel(randomer, endColorLower.Red, endColorUpper.Red),
+                                RandomChannel(randomer, endColorLower.Green, endColorUpper.Green),
+                                RandomChannel(randomer, endColorLower.Blue, endColorUpper.Blue));
                         }
 
                         // Set the key to animate at a random color
@@ -147,9 +144,9 @@ namespace Peripheral_FX.Engine
 
                 if (Keys != null)
                 {
-                    // This looks up a key whose Key equals the pixel index i, then reads Keys[i]
-                    // by position. Both agree only when KeyIDs match their list positions.
-                    if (!(Keys.FirstOrDefault(x => x.Key == i) is null))
+                    // Keys was built from the layer's pixels in order, and keys are lit by
+                    // position, so Keys[i] holds the animation of pixel i.
+                    if (i < Keys.Count && Keys[i].Key == layer.Pixels[i].KeyID)
                     {
                         renderedFrame.Add(new Pixel(layer.Pixels[i], Keys[i].CurrentColor));
                     }
@@ -166,6 +163,15 @@ namespace Peripheral_FX.Engine
             }
 
             return renderedFrame;
+        }
+
+        /// <summary>
+        /// A value from the lower bound to the upper bound, both included; bounds given the other
+        /// way round are swapped.
+        /// </summary>
+        private static byte RandomChannel(Random randomer, byte lower, byte upper)
+        {
+            return (byte)randomer.Next(Math.Min(lower, upper), Math.Max(lower, upper) + 1);
         }
     }
 }

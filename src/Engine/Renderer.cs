@@ -173,8 +173,8 @@ namespace Peripheral_FX.Engine
             }
         }
         /// <summary>
-        /// One instance is shared by every device thread, so its fade state and LastCoordinate are
-        /// not per device.
+        /// One instance is shared by every device thread. Its fade state is kept per layer, but its
+        /// LastCoordinate is not per device.
         /// </summary>
         private Spectrograph TestSpectro = new Spectrograph();
 
@@ -190,8 +190,7 @@ namespace Peripheral_FX.Engine
         }
 
         /// <summary>
-        /// Every MainLoop thread overwrites and restarts this single stopwatch, so with several
-        /// devices the elapsed time mixes all threads.
+        /// Not used for pacing: each MainLoop thread times its own frames with a stopwatch of its own.
         /// </summary>
         public Stopwatch ThreadTime { get; set; }
 
@@ -240,16 +239,16 @@ namespace Peripheral_FX.Engine
 
         private void MainLoop(RenderDevice dev)
         {
-            ThreadTime = new Stopwatch();
-            ThreadTime.Start();
+            Stopwatch threadTime = new Stopwatch();
+            threadTime.Start();
             while (Properties.ApplicationRunning && Properties.RunRenderer)
             {
                 Render(ref dev);
                 
                 // The sleep is at least 1 ms so that a frame overrunning its budget still yields
                 // the CPU.
-                Thread.Sleep(Math.Max(1, Properties.Settings.CalculateFrameTime(ThreadTime.Elapsed.TotalMilliseconds, Properties.Settings.RenderFramerate)));
-                ThreadTime.Restart();
+                Thread.Sleep(Math.Max(1, Properties.Settings.CalculateFrameTime(threadTime.Elapsed.TotalMilliseconds, Properties.Settings.RenderFramerate)));
+                threadTime.Restart();
             }
         }
 

@@ -5,6 +5,7 @@ using Peripheral_FX.DeviceManager.HidDevices;
 using Peripheral_FX.DeviceManager.XmlClasses;
 using System.Windows.Media;
 using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
 using Color = System.Windows.Media.Color;
 
 namespace Peripheral_FX.Engine
@@ -12,14 +13,14 @@ namespace Peripheral_FX.Engine
     public class Spectrograph
     {
         /// <summary>
-        /// Fade state is created on the first call from that call's layer pixels, and is then
-        /// reused for every later layer and device.
+        /// Fade state of each layer, created on that layer's first call from its pixels. The table
+        /// holds its layers weakly, so deleted layers drop out.
         /// </summary>
-        private List<Renderer.FadeKey> Keys;
+        private ConditionalWeakTable<XmlProfile.ProfileDevice.ProfileDeviceLayer, List<Renderer.FadeKey>> Keys;
         private int FadeTime = 300;
         public Spectrograph()
         {
-            Keys = null;
+            Keys = new ConditionalWeakTable<XmlProfile.ProfileDevice.ProfileDeviceLayer, List<Renderer.FadeKey>>();
         }
 
         class Coordinate
@@ -65,20 +66,21 @@ namespace Peripheral_FX.Engine
                 FadeTime = layer.Effect.SpectroFadeAwayTime;
             }
 
-            if (Keys == null)
+            if (!Keys.TryGetValue(layer, out List<Renderer.FadeKey> keys))
             {
-                // First run of spectrograph
-                Keys = new List<Renderer.FadeKey>();
-                // Keys includes the -1 placeholder pixels, so several FadeKeys can share Key -1.
+                // First run of spectrograph on this layer
+                keys = new List<Renderer.FadeKey>();
+                // keys includes the -1 placeholder pixels, so several FadeKeys can share Key -1.
                 foreach (Pixel p in layer.Pixels)
                 {
-                    Keys.Add(new Renderer.FadeKey()
+                    keys.Add(new Renderer.FadeKey()
                     {
                         Key = p.KeyID,
                         NewSet = true,
                         FadeTime = FadeTime
                     });
                 }
+                Keys.Add(layer, keys);
             }
 
             // Each point averages SpectroBinsPerPoint bins, so the index reaches past highestBin
@@ -93,10 +95,10 @@ namespace Peripheral_FX.Engine
                     totalPosition += GetYPosition(ref layer, frame[j + i], deviceWidth, deviceHeight, i, lowestBin, highestBin);
                 }
 
-                AddResult(ref layer, i, (totalPosition / layer.Effect.SpectroBinsPerPoint), lowestBin, highestBin, deviceWidth, deviceHeight, deviceName, ref Keys);
+                AddResult(ref layer, i, (totalPosition / layer.Effect.SpectroBinsPerPoint), lowestBin, highestBin, deviceWidth, deviceHeight, deviceName, ref keys);
             }
 
-            return Keys;
+            return keys;
         }
 
         /// <summary>
@@ -150,8 +152,9 @@ namespace Peripheral_FX.Engine
                 // We determine what to nudge by based on the x-position and then use that coloring.
                 if (layer.Effect.SpectroLogarithmicFrequency)
                 {
-                    // The boost grows linearly with the bin index relative to the range width.
-                    double boostPercentage = (double)xPosition / ((double)highestBin - (double)lowestBin);
+                    // The boost grows linearly with the bin's offset from the lowest bin, relative to
+                    // the range width.
+                    double boostPercentage = ((double)xPosition - (double)lowestBin) / ((double)highestBin - (double)lowestBin);
                     dB = 10 * Math.Log10(Math.Sqrt((c.X * c.X) + c.Y * c.Y));
                     dB += boostPercentage * layer.Effect.SpectroBoostAmount;
                 } else

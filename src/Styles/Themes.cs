@@ -21,16 +21,14 @@ namespace Peripheral_FX.Styles
             Logger.WriteLine(3, "Loading theme " + path);
             if (File.Exists(path))
             {
-                // The stream is closed by hand after deserializing, so an exception from
-                // Deserialize leaves the file handle open until the stream is finalized.
-                FileStream myFileStream = new FileStream(path, FileMode.Open, FileAccess.Read);
-                // An XmlSerializer is built for each call, so every load pays the cost of creating
-                // the serializer.
-                XmlSerializer serializer = new XmlSerializer(typeof(XmlTheme));
-                XmlTheme Data = (XmlTheme)serializer.Deserialize(myFileStream);
-                myFileStream.Close();
-
-                return Data;
+                // The stream is closed even when Deserialize throws.
+                using (FileStream myFileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
+                {
+                    // An XmlSerializer is built for each call, so every load pays the cost of
+                    // creating the serializer.
+                    XmlSerializer serializer = new XmlSerializer(typeof(XmlTheme));
+                    return (XmlTheme)serializer.Deserialize(myFileStream);
+                }
             }
             else
             {

@@ -33,6 +33,10 @@ namespace Peripheral_FX.Updater
 		private static Window ThisWindow { get; set; }
 
 		private string BackupFolderPath { get; set; }
+		/// <summary>
+		/// True once the whole Devices folder is in the backup, so a rollback may put it back.
+		/// </summary>
+		private bool DevicesBackedUp { get; set; }
 
 		public UpdaterWindow()
 		{
@@ -154,6 +158,7 @@ namespace Peripheral_FX.Updater
 			try
 			{
 				DirectoryCopy( AppDomain.CurrentDomain.BaseDirectory + @"Devices", BackupFolderPath + "\\Devices", true );
+				DevicesBackedUp = Directory.Exists( BackupFolderPath + "\\Devices" );
 			}
 			catch( Exception ex )
 			{
@@ -205,6 +210,7 @@ namespace Peripheral_FX.Updater
 					string filename = Path.GetFileName( file );
 
 					if( filename != latestVersionFilename &&
+						filename != Path.GetFileName( LogFilePath ) &&
 						!String.Equals( filename, "settings.xml", StringComparison.OrdinalIgnoreCase ) &&
 						!String.Equals( filename, "uninstall.exe", StringComparison.OrdinalIgnoreCase ) &&
 						!String.Equals( filename, "updateready", StringComparison.OrdinalIgnoreCase ) )
@@ -354,10 +360,15 @@ namespace Peripheral_FX.Updater
 			{
 				string devicePath = AppDomain.CurrentDomain.BaseDirectory + @"Devices";
 
-				if( Directory.Exists( devicePath ) )
-					Directory.Delete( devicePath, true );
+				// Without a whole backup (there was no Devices folder, or its copy failed) nothing
+				// was deleted, so Devices stays as it is.
+				if( DevicesBackedUp )
+				{
+					if( Directory.Exists( devicePath ) )
+						Directory.Delete( devicePath, true );
 
-				Directory.Move( BackupFolderPath + @"\Devices", devicePath );
+					Directory.Move( BackupFolderPath + @"\Devices", devicePath );
+				}
 			}
 			catch ( Exception ex )
 			{
@@ -427,7 +438,10 @@ namespace Peripheral_FX.Updater
 			DirectoryInfo dir = new DirectoryInfo( sourceDirName );
 
 			if( !dir.Exists )
+			{
 				Logger.WriteLine( 0, "Directory does not exist: " + sourceDirName );
+				return;
+			}
 
 			DirectoryInfo[] dirs = dir.GetDirectories();
 
