@@ -8,7 +8,7 @@ namespace Peripheral_FX
         /// Highest level still written; lower numbers are more severe, so 3 lets everything through
         /// and 0 keeps only errors.
         /// </summary>
-        public static int LogLevel = 3;
+        public static int LogLevel = LoggingLevel.Debug;
 
         public static void WriteLine(int level, string message)
         {
@@ -21,10 +21,10 @@ namespace Peripheral_FX
             switch (level)
             {
                 // A level outside 0 to 3 that passes the filter keeps an empty header.
-                case 0: lineHeader = "Error   :"; break;
-                case 1: lineHeader = "Warning :"; break;
-                case 2: lineHeader = "Info    :"; break;
-                case 3: lineHeader = "Debug   :"; break;
+                case LoggingLevel.Error: lineHeader = "Error   :"; break;
+                case LoggingLevel.Warning: lineHeader = "Warning :"; break;
+                case LoggingLevel.Info: lineHeader = "Info    :"; break;
+                case LoggingLevel.Debug: lineHeader = "Debug   :"; break;
             }
 
             // The log box is a WPF control, and WPF runs on Windows only. It is written in a
@@ -43,19 +43,19 @@ namespace Peripheral_FX
 
             switch (level)
             {
-                case 0: lineHeader = "Error   :"; break;
-                case 1: lineHeader = "Warning :"; break;
-                case 2: lineHeader = "Info    :"; break;
-                case 3: lineHeader = "Debug   :"; break;
+                case LoggingLevel.Error: lineHeader = "Error   :"; break;
+                case LoggingLevel.Warning: lineHeader = "Warning :"; break;
+                case LoggingLevel.Info: lineHeader = "Info    :"; break;
+                case LoggingLevel.Debug: lineHeader = "Debug   :"; break;
             }
 
 
             // Folds CRLF into CR so one split handles both CRLF and bare CR; each piece becomes
             // its own timestamped line, and a trailing break yields an empty final line.
             message = message.Replace("\r\n", "\r");
-            string[] MutipleMessages = message.Split('\r');
+            string[] MultipleMessages = message.Split('\r');
 
-            foreach (string msg in MutipleMessages)
+            foreach (string msg in MultipleMessages)
             {
                 if (OperatingSystem.IsWindows())
                     WriteToLogTextBox(DateTime.Now.ToString("HH:mm:ss") + " " + lineHeader + " " + msg + "\r\n");

@@ -167,7 +167,7 @@ namespace Peripheral_FX
         /// </summary>
         public void LoadProfileList()
         {
-            Logger.WriteLine(2, "Listing profiles");
+            Logger.WriteLine(LoggingLevel.Info, "Listing profiles");
             string profileFolder = AppDomain.CurrentDomain.BaseDirectory + "Profiles";
             Profiles = new ObservableCollection<ListProfile>();
             if (Directory.Exists(profileFolder))
@@ -175,13 +175,13 @@ namespace Peripheral_FX
                 string[] profiles = Directory.GetFiles(profileFolder, "*.xml", SearchOption.TopDirectoryOnly);
                 foreach (string p in profiles)
                 {
-                    Logger.WriteLine(3, "  " + Path.GetFileName(p));
+                    Logger.WriteLine(LoggingLevel.Debug, "  " + Path.GetFileName(p));
                     // Replace removes every ".xml" in the file name, not only the extension.
                     Profiles.Add(new ListProfile(Path.GetFileName(p).Replace(".xml", ""), p));
                 }
             }
             else
-                Logger.WriteLine(0, "Profiles folder not found");
+                Logger.WriteLine(LoggingLevel.Error, "Profiles folder not found");
             //Set the binding to the listbox on the left
             Binding profileBinding = new Binding()
             {
@@ -320,12 +320,12 @@ namespace Peripheral_FX
             {
                 try
                 {
-                    Logger.WriteLine(2, "Deleting profile: " + AppDomain.CurrentDomain.BaseDirectory + "Profiles\\" + selectedProfile.Name + ".xml");
+                    Logger.WriteLine(LoggingLevel.Info, "Deleting profile: " + AppDomain.CurrentDomain.BaseDirectory + "Profiles\\" + selectedProfile.Name + ".xml");
                     File.Delete(AppDomain.CurrentDomain.BaseDirectory + "Profiles\\" + selectedProfile.Name + ".xml");
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteLine(0, "Error deleting the profile: " + ex.Message);
+                    Logger.WriteLine(LoggingLevel.Error, "Error deleting the profile: " + ex.Message);
                 }
                 Engine.Properties.CurrentProfile.ClearProfile();
                 ShowProfileLayers();
@@ -424,12 +424,12 @@ namespace Peripheral_FX
             if (renderDevice == null)
             {
                 //Add the device to the ProfileData
-                Logger.WriteLine(3, string.Format("Attempting to add new layer to the device {0}", Engine.Properties.SelectedDeviceId));
+                Logger.WriteLine(LoggingLevel.Debug, string.Format("Attempting to add new layer to the device {0}", Engine.Properties.SelectedDeviceId));
 
                 CorsairDevice newDevice = Engine.Properties.Devices.CorsairDevices.FirstOrDefault(x => x.Name == Engine.Properties.SelectedDeviceName);
                 if (newDevice == null)
                 {
-                    Logger.WriteLine(0, "Couldn't find the connected device matching the selected device's name");
+                    Logger.WriteLine(LoggingLevel.Error, "Couldn't find the connected device matching the selected device's name");
                     return;
                 }
                 Engine.Properties.CurrentProfile.AddDevice(newDevice);
@@ -437,7 +437,7 @@ namespace Peripheral_FX
 
                 if (renderDevice == null)
                 {
-                    Logger.WriteLine(0, "Couldn't add the device to ProfileData");
+                    Logger.WriteLine(LoggingLevel.Error, "Couldn't add the device to ProfileData");
                     return;
                 }
                 Engine.Properties.CurrentProfile.AddLayer(renderDevice);

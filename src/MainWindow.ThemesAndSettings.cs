@@ -175,7 +175,7 @@ namespace Peripheral_FX
         
         private void LoadThemeList()
         {
-            Logger.WriteLine(2, "Listing themes");
+            Logger.WriteLine(LoggingLevel.Info, "Listing themes");
             string ThemeFolder = AppDomain.CurrentDomain.BaseDirectory + "Themes";
             // Themes is replaced rather than cleared, so anything holding the old collection does
             // not see the refreshed list.
@@ -184,7 +184,7 @@ namespace Peripheral_FX
             {
                 foreach (string file in Directory.GetFiles(ThemeFolder, "*.xml", SearchOption.TopDirectoryOnly))
                 {
-                    Logger.WriteLine(3, "  " + Path.GetFileName(file));
+                    Logger.WriteLine(LoggingLevel.Debug, "  " + Path.GetFileName(file));
                     // Replace removes every ".xml" in the name, not only the extension. For
                     // example "a.xml.b.xml" becomes "a.b".
                     Themes.Add(new ListTheme(Path.GetFileName(file).Replace(".xml", ""), file));
@@ -192,7 +192,7 @@ namespace Peripheral_FX
             }
             else
             {
-                Logger.WriteLine(0, "Themes folder not found");
+                Logger.WriteLine(LoggingLevel.Error, "Themes folder not found");
             }
             // A new collection is built on each call, so the list box is rebound every time to
             // pick up the new instance.
@@ -390,12 +390,12 @@ namespace Peripheral_FX
             {
                 try
                 {
-                    Logger.WriteLine(2, "Deleting theme: " + AppDomain.CurrentDomain.BaseDirectory + @"Themes\" + lt.Name + ".xml");
+                    Logger.WriteLine(LoggingLevel.Info, "Deleting theme: " + AppDomain.CurrentDomain.BaseDirectory + @"Themes\" + lt.Name + ".xml");
                     File.Delete(AppDomain.CurrentDomain.BaseDirectory + @"Themes\" + lt.Name + ".xml");
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteLine(0, "Error deleting the theme: " + ex.Message);
+                    Logger.WriteLine(LoggingLevel.Error, "Error deleting the theme: " + ex.Message);
                 }
             }
             LoadThemeList();
@@ -672,7 +672,7 @@ namespace Peripheral_FX
         {
             if (SSwitchProfileWhenIdle.IsChecked == true)
             {
-                Logger.WriteLine(2, "Starting idle watcher.");
+                Logger.WriteLine(LoggingLevel.Info, "Starting idle watcher.");
                 RunIdleWatcher = true;
                 // A task that is still running from a quick off/on toggle keeps going, because
                 // RunIdleWatcher is true again before it checks the flag, so a new one starts only

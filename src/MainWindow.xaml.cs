@@ -50,7 +50,7 @@ namespace Peripheral_FX
 
 			if (device == null)
 			{
-				Logger.WriteLine(0, "Device image loader failed to determine the selected device.");
+				Logger.WriteLine(LoggingLevel.Error, "Device image loader failed to determine the selected device.");
 				// deviceViewCount must be assigned on every return path because it is an out
 				// parameter; zero disables all view buttons in DeviceIcon_Click.
 				deviceViewCount = 0;
@@ -75,7 +75,7 @@ namespace Peripheral_FX
 				// stays on screen.
 				if ((device.view == null || device.view.Length <= deviceView || device.view[deviceView] == null))
 				{
-					Logger.WriteLine(0, "Couldn't find a View for " + device.Name);
+					Logger.WriteLine(LoggingLevel.Error, "Couldn't find a View for " + device.Name);
 					Settings.EnableLivePreview = keepValue;
 					return;
 				}
@@ -87,7 +87,7 @@ namespace Peripheral_FX
 				// instead of logging.
 				if (device.layout[0] == null)
 				{
-					Logger.WriteLine(0, "Couldn't find a Layout for " + device.Name);
+					Logger.WriteLine(LoggingLevel.Error, "Couldn't find a Layout for " + device.Name);
 					Settings.EnableLivePreview = keepValue;
 					return;
 				}
@@ -99,12 +99,12 @@ namespace Peripheral_FX
 
 			if (!File.Exists(devicePath))
 			{
-				Logger.WriteLine(0, "Couldn't find device image: " + devicePath);
+				Logger.WriteLine(LoggingLevel.Error, "Couldn't find device image: " + devicePath);
 				Settings.EnableLivePreview = keepValue;
 				return;
 			}
 
-			Logger.WriteLine(3, "Loading device image: " + devicePath);
+			Logger.WriteLine(LoggingLevel.Debug, "Loading device image: " + devicePath);
 			// Create source
 			BitmapImage bi = new BitmapImage();
 			// BitmapImage.StreamSource must be set in a BeginInit/EndInit block
@@ -410,7 +410,7 @@ namespace Peripheral_FX
 				}
 				else
 				{
-					Logger.WriteLine(3, "Failed to find key: " + thisKey.Tag);
+					Logger.WriteLine(LoggingLevel.Debug, "Failed to find key: " + thisKey.Tag);
 					return;
 				}
 			}
@@ -442,7 +442,7 @@ namespace Peripheral_FX
 							}
 							catch (Exception e)
 							{
-								Logger.WriteLine(1, $"Failed to find key {id} in the device {dev.Device.Name} of type {dev.Device.Type}: {e.Message}");
+								Logger.WriteLine(LoggingLevel.Warning, $"Failed to find key {id} in the device {dev.Device.Name} of type {dev.Device.Type}: {e.Message}");
 								// One missing key stops the whole update, so keys after it keep
 								// their old colour for this frame.
 								return;

@@ -47,7 +47,7 @@ namespace Peripheral_FX.DeviceManager
             string file = HidDeviceList.DefinitionFile(hidDevice.Name);
             if (file == null)
             {
-                Logger.WriteLine(0, "No device definition is known for " + hidDevice.Name);
+                Logger.WriteLine(LoggingLevel.Error, "No device definition is known for " + hidDevice.Name);
                 return null;
             }
 
@@ -63,25 +63,25 @@ namespace Peripheral_FX.DeviceManager
                 // The renderer and the UI read layout[0].key of every device.
                 if (definition.layout == null || definition.layout.Length == 0 || definition.layout[0] == null || definition.layout[0].key == null)
                 {
-                    Logger.WriteLine(0, "The device definition " + path + " has no layout keys.");
+                    Logger.WriteLine(LoggingLevel.Error, "The device definition " + path + " has no layout keys.");
                     return null;
                 }
 
                 // Both are matched with the HID device's: the renderer finds the handle by name.
                 if (definition.Name != hidDevice.Name || definition.Type != hidDevice.Type)
                 {
-                    Logger.WriteLine(0, "The device definition " + path + " describes " + definition.Name + " (" + definition.Type + "), not " + hidDevice.Name + " (" + hidDevice.Type + ").");
+                    Logger.WriteLine(LoggingLevel.Error, "The device definition " + path + " describes " + definition.Name + " (" + definition.Type + "), not " + hidDevice.Name + " (" + hidDevice.Type + ").");
                     return null;
                 }
 
-                Logger.WriteLine(3, "Loaded the device definition " + path);
+                Logger.WriteLine(LoggingLevel.Debug, "Loaded the device definition " + path);
                 return definition;
             }
             catch (Exception e)
             {
                 // XmlSerializer puts the cause of a malformed file in the inner exception.
                 string cause = e.InnerException != null ? e.Message + " " + e.InnerException.Message : e.Message;
-                Logger.WriteLine(0, "Failed to load the device definition " + path + ": " + cause);
+                Logger.WriteLine(LoggingLevel.Error, "Failed to load the device definition " + path + ": " + cause);
                 return null;
             }
         }

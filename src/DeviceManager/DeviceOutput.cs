@@ -79,7 +79,7 @@ namespace Peripheral_FX.DeviceManager
                         sent = false;
                         if (FailingHandles.Add(dev.Handle))
                         {
-                            Logger.WriteLine(1, "Couldn't send colours to " + dev.Device.Name + ": " + new Win32Exception(Marshal.GetLastWin32Error()).Message);
+                            Logger.WriteLine(LoggingLevel.Warning, "Couldn't send colours to " + dev.Device.Name + ": " + new Win32Exception(Marshal.GetLastWin32Error()).Message);
                         }
                         break;
                     }

@@ -36,13 +36,13 @@ namespace Peripheral_FX.Engine
             {
                 if (WasapiCapture == null)
                 {
-                    Logger.WriteLine(1, "WasapiCapture returned null");
+                    Logger.WriteLine(LoggingLevel.Warning, "WasapiCapture returned null");
                     return 0;
                 }
 
                 if (WasapiCapture.WaveFormat == null)
                 {
-                    Logger.WriteLine(1, "WasapiCapture.WaveFormat returned null");
+                    Logger.WriteLine(LoggingLevel.Warning, "WasapiCapture.WaveFormat returned null");
                     return 0;
                 }
 
@@ -84,14 +84,14 @@ namespace Peripheral_FX.Engine
                 return;
             }
 
-            Logger.WriteLine(2, "Starting audio capture");
+            Logger.WriteLine(LoggingLevel.Info, "Starting audio capture");
 
             MMDevice device;
             if (Properties.Settings.AudioCaptureFromInputDevice)
             {
                 if (Properties.Settings.InputDevice == null || Properties.Settings.InputDevice == "")
                 {
-                    Logger.WriteLine(0, "No input device is selected");
+                    Logger.WriteLine(LoggingLevel.Error, "No input device is selected");
                     return;
                 }
 
@@ -100,7 +100,7 @@ namespace Peripheral_FX.Engine
                 device = Properties.AppMainWindow.InputDevices.FirstOrDefault(x => x.FriendlyName == Properties.Settings.InputDevice);
                 if (device == null)
                 {
-                    Logger.WriteLine(0, "Failed to find input device");
+                    Logger.WriteLine(LoggingLevel.Error, "Failed to find input device");
                     return;
                 }
 
@@ -110,14 +110,14 @@ namespace Peripheral_FX.Engine
             {
                 if (Properties.Settings.OutputDevice == null || Properties.Settings.OutputDevice == "")
                 {
-                    Logger.WriteLine(0, "No output device is selected");
+                    Logger.WriteLine(LoggingLevel.Error, "No output device is selected");
                     return;
                 }
 
                 device = Properties.AppMainWindow.OutputDevices.FirstOrDefault(x => x.FriendlyName == Properties.Settings.OutputDevice);
                 if (device == null)
                 {
-                    Logger.WriteLine(0, "Failed to find output device");
+                    Logger.WriteLine(LoggingLevel.Error, "Failed to find output device");
                     return;
                 }
 
@@ -152,11 +152,11 @@ namespace Peripheral_FX.Engine
         {
             if (WasapiCapture == null)
             {
-                Logger.WriteLine(2, "Could not stop audio capture as one does not exist.");
+                Logger.WriteLine(LoggingLevel.Info, "Could not stop audio capture as one does not exist.");
                 return;
             }
 
-            Logger.WriteLine(2, "Stopping audio capture");
+            Logger.WriteLine(LoggingLevel.Info, "Stopping audio capture");
             int index = 0;
             // Each pass waits one second. The first pass asks recording to stop, and a later pass
             // disposes of the object once its state reads Stopped. After 10 passes the loop gives
@@ -167,7 +167,7 @@ namespace Peripheral_FX.Engine
                 {
                     if (WasapiCapture.CaptureState == CaptureState.Stopped)
                     {
-                        Logger.WriteLine(2, "Disposing of audio capture.");
+                        Logger.WriteLine(LoggingLevel.Info, "Disposing of audio capture.");
                         WasapiCapture.Dispose();
                         WasapiCapture = null;
                     }
@@ -178,7 +178,7 @@ namespace Peripheral_FX.Engine
                 }
                 catch (Exception e)
                 {
-                    Logger.WriteLine(0, string.Format(" - [{0}] Failed to dispose of audio capture: {1} ", index, e.Message));
+                    Logger.WriteLine(LoggingLevel.Error, string.Format(" - [{0}] Failed to dispose of audio capture: {1} ", index, e.Message));
                     Console.WriteLine(string.Format("IT'S BROKEN {0}", index));
                 }
 
@@ -198,7 +198,7 @@ namespace Peripheral_FX.Engine
         /// </summary>
         public void LoadDevices(bool SkipSettingsApplication = false)
         {
-            Logger.WriteLine(2, "Loading audio devices");
+            Logger.WriteLine(LoggingLevel.Info, "Loading audio devices");
             MMDeviceEnumerator Enumerator = new MMDeviceEnumerator();
             Properties.AppMainWindow.OutputDevices = new System.Collections.ObjectModel.ObservableCollection<MMDevice>(Enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active).ToList());
             Properties.AppMainWindow.OutputDeviceNames = new System.Collections.ObjectModel.ObservableCollection<string>();
@@ -233,8 +233,8 @@ namespace Peripheral_FX.Engine
             }
             catch (Exception e)
             {
-                Logger.WriteLine(0, string.Format("Failed to find default audio device for {0}, {1}", direction, Role.Console));
-                Logger.WriteLine(0, e.Message);
+                Logger.WriteLine(LoggingLevel.Error, string.Format("Failed to find default audio device for {0}, {1}", direction, Role.Console));
+                Logger.WriteLine(LoggingLevel.Error, e.Message);
                 return null;
             }
         }
@@ -247,20 +247,20 @@ namespace Peripheral_FX.Engine
         {
             int sampleRate = WasapiCapture.WaveFormat.SampleRate;
 
-            Logger.WriteLine(3, "Audio Capture Details");
-            Logger.WriteLine(3, " -> Audio Device: " + (Properties.Settings.AudioCaptureFromInputDevice ? Properties.Settings.InputDevice : Properties.Settings.OutputDevice));
-            Logger.WriteLine(3, " -> Type: " + (Properties.Settings.AudioCaptureFromInputDevice ? "Input" : "Output"));
-            Logger.WriteLine(3, string.Format(" -> Bits per Sample: {0}", WasapiCapture.WaveFormat?.BitsPerSample));
-            Logger.WriteLine(3, string.Format(" -> Block Alignment: {0}", WasapiCapture.WaveFormat?.BlockAlign));
-            Logger.WriteLine(3, string.Format(" -> Channels: {0}", WasapiCapture.WaveFormat?.Channels));
-            Logger.WriteLine(3, string.Format(" -> Encoding: {0}", WasapiCapture.WaveFormat?.Encoding));
-            Logger.WriteLine(3, string.Format(" -> Sample Rate: {0}", WasapiCapture.WaveFormat?.SampleRate));
+            Logger.WriteLine(LoggingLevel.Debug, "Audio Capture Details");
+            Logger.WriteLine(LoggingLevel.Debug, " -> Audio Device: " + (Properties.Settings.AudioCaptureFromInputDevice ? Properties.Settings.InputDevice : Properties.Settings.OutputDevice));
+            Logger.WriteLine(LoggingLevel.Debug, " -> Type: " + (Properties.Settings.AudioCaptureFromInputDevice ? "Input" : "Output"));
+            Logger.WriteLine(LoggingLevel.Debug, string.Format(" -> Bits per Sample: {0}", WasapiCapture.WaveFormat?.BitsPerSample));
+            Logger.WriteLine(LoggingLevel.Debug, string.Format(" -> Block Alignment: {0}", WasapiCapture.WaveFormat?.BlockAlign));
+            Logger.WriteLine(LoggingLevel.Debug, string.Format(" -> Channels: {0}", WasapiCapture.WaveFormat?.Channels));
+            Logger.WriteLine(LoggingLevel.Debug, string.Format(" -> Encoding: {0}", WasapiCapture.WaveFormat?.Encoding));
+            Logger.WriteLine(LoggingLevel.Debug, string.Format(" -> Sample Rate: {0}", WasapiCapture.WaveFormat?.SampleRate));
 
             // n & (n - 1) is zero only for powers of two, and for 0. For example, 1024 & 1023 is 0
             // but 1000 & 999 is not. An FftSize of 0 passes this check.
             if ((Properties.Settings.FftSize & (Properties.Settings.FftSize - 1)) != 0)
             {
-                Logger.WriteLine(0, "FFT Length is not a power of two.");
+                Logger.WriteLine(LoggingLevel.Error, "FFT Length is not a power of two.");
                 return;
             }
 
@@ -296,11 +296,11 @@ namespace Peripheral_FX.Engine
             }
             catch (Exception e)
             {
-                Logger.WriteLine(0, "Error initiating audio capture: " + e.Message);
+                Logger.WriteLine(LoggingLevel.Error, "Error initiating audio capture: " + e.Message);
                 return;
             }
 
-            Logger.WriteLine(2, "Started audio capture");
+            Logger.WriteLine(LoggingLevel.Info, "Started audio capture");
         }
 
         /// <summary>

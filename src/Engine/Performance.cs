@@ -27,7 +27,7 @@ namespace Peripheral_FX.Engine
         public void InitializePerformance()
         {
             Initialized = true;
-            Logger.WriteLine(2, string.Format("Performance counters initialized: {0}", Initialized));
+            Logger.WriteLine(LoggingLevel.Info, string.Format("Performance counters initialized: {0}", Initialized));
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Peripheral_FX.Engine
         /// </summary>
         public bool LoadProfile(string path)
         {
-            Logger.WriteLine(2, "Loading profile " + path);
+            Logger.WriteLine(LoggingLevel.Info, "Loading profile " + path);
             try
             {
                 using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
@@ -39,7 +39,7 @@ namespace Peripheral_FX.Engine
             }
             catch (Exception e)
             {
-                Logger.WriteLine(0, "Failed to load the profile " + path + ": " + e.Message);
+                Logger.WriteLine(LoggingLevel.Error, "Failed to load the profile " + path + ": " + e.Message);
                 return false;
             }
             ProfileName = Path.GetFileNameWithoutExtension(path);
@@ -53,7 +53,7 @@ namespace Peripheral_FX.Engine
         public bool SaveProfile(string name)
         {
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Profiles", name + ".xml");
-            Logger.WriteLine(2, "Saving profile " + path);
+            Logger.WriteLine(LoggingLevel.Info, "Saving profile " + path);
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -64,7 +64,7 @@ namespace Peripheral_FX.Engine
             }
             catch (Exception e)
             {
-                Logger.WriteLine(0, "Failed to save the profile " + path + ": " + e.Message);
+                Logger.WriteLine(LoggingLevel.Error, "Failed to save the profile " + path + ": " + e.Message);
                 return false;
             }
             ProfileName = name;
@@ -113,7 +113,7 @@ namespace Peripheral_FX.Engine
                 CorsairDevice connected = Properties.Devices.CorsairDevices.FirstOrDefault(x => x.Name == device.Name);
                 if (connected == null)
                 {
-                    Logger.WriteLine(1, "The profile's device " + device.Name + " is not connected.");
+                    Logger.WriteLine(LoggingLevel.Warning, "The profile's device " + device.Name + " is not connected.");
                     continue;
                 }
                 Properties.Renderer.NewDevice(device, connected);

@@ -53,7 +53,7 @@ namespace Peripheral_FX.Engine
             }
             catch (Exception e)
             {
-                Logger.WriteLine(0, "Failed to load the settings from " + SettingsPath + ": " + e.Message);
+                Logger.WriteLine(LoggingLevel.Error, "Failed to load the settings from " + SettingsPath + ": " + e.Message);
                 // Zero frame rates would make the loops sleep for weeks, and a zero size hides the window.
                 return new XmlSettings() { RenderFramerate = 30, OutputFramerate = 30, FftSize = 1024, WindowWidth = 1280, WindowHeight = 720, LastTheme = "Dark" };
             }
@@ -70,7 +70,7 @@ namespace Peripheral_FX.Engine
             }
             catch (Exception e)
             {
-                Logger.WriteLine(0, "Failed to save the settings to " + SettingsPath + ": " + e.Message);
+                Logger.WriteLine(LoggingLevel.Error, "Failed to save the settings to " + SettingsPath + ": " + e.Message);
             }
         }
     }

@@ -72,7 +72,7 @@ namespace Peripheral_FX.Engine
             /// </summary>
             private List<Pixel> DetermineKeys(ref CorsairDevice dev)
             {
-                Logger.WriteLine(3, "Determining key coordinates for " + dev.Name);
+                Logger.WriteLine(LoggingLevel.Debug, "Determining key coordinates for " + dev.Name);
                 List<Pixel> keys = new List<Pixel>();
                 if (dev.Type == DeviceType.Keyboard)
                 {
@@ -196,7 +196,7 @@ namespace Peripheral_FX.Engine
 
         public void StopThreads()
         {
-            Logger.WriteLine(3, "Asking render threads to stop.");
+            Logger.WriteLine(LoggingLevel.Debug, "Asking render threads to stop.");
             // Threads poll this flag once per frame, so the wait below lasts up to about one frame
             // time.
             Properties.RunRenderer = false;
@@ -219,7 +219,7 @@ namespace Peripheral_FX.Engine
                 Thread.Sleep(50);
             }
             Threads.Clear();
-            Logger.WriteLine(3, "All render threads have stopped.");
+            Logger.WriteLine(LoggingLevel.Debug, "All render threads have stopped.");
         }
 
         public void StartThreads()

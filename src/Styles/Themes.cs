@@ -18,7 +18,7 @@ namespace Peripheral_FX.Styles
         /// </summary>
         public static XmlTheme LoadTheme(string path)
         {
-            Logger.WriteLine(3, "Loading theme " + path);
+            Logger.WriteLine(LoggingLevel.Debug, "Loading theme " + path);
             if (File.Exists(path))
             {
                 // The stream is closed even when Deserialize throws.
@@ -32,7 +32,7 @@ namespace Peripheral_FX.Styles
             }
             else
             {
-                Logger.WriteLine(0, "Could not find the theme file.");
+                Logger.WriteLine(LoggingLevel.Error, "Could not find the theme file.");
                 return null;
             }
         }
@@ -43,7 +43,7 @@ namespace Peripheral_FX.Styles
         /// </summary>
         public static void SaveTheme(string name, XmlTheme themeData)
         {
-            Logger.WriteLine(3, "Saving theme " + name);
+            Logger.WriteLine(LoggingLevel.Debug, "Saving theme " + name);
 
             // The name is joined in without any checks, so a name holding path separators or
             // invalid characters changes the target or makes the FileStream constructor throw. A
@@ -61,15 +61,15 @@ namespace Peripheral_FX.Styles
             }
             catch (Exception e)
             {
-                Logger.WriteLine(0, "Failed to save the theme " + name + " to " + path + ".");
-                Logger.WriteLine(0, "  Error: " + e.Message);
+                Logger.WriteLine(LoggingLevel.Error, "Failed to save the theme " + name + " to " + path + ".");
+                Logger.WriteLine(LoggingLevel.Error, "  Error: " + e.Message);
             }
         }
 
         // Used to create a new file with some XML data.
         public static void SaveTheme(string path, string themeData)
         {
-            Logger.WriteLine(3, "Creating theme " + path);
+            Logger.WriteLine(LoggingLevel.Debug, "Creating theme " + path);
 
             try
             {
@@ -79,8 +79,8 @@ namespace Peripheral_FX.Styles
             }
             catch (Exception e)
             {
-                Logger.WriteLine(0, "Failed to create the theme " + path + ".");
-                Logger.WriteLine(0, "  Error: " + e.Message);
+                Logger.WriteLine(LoggingLevel.Error, "Failed to create the theme " + path + ".");
+                Logger.WriteLine(LoggingLevel.Error, "  Error: " + e.Message);
             }
         }
 

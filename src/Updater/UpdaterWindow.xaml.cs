@@ -72,7 +72,7 @@ namespace Peripheral_FX.Updater
 			}
 			catch( Exception ex )
 			{
-				WriteLog( 1, "Failed to start application: " + ex.Message );
+				WriteLog( LoggingLevel.Warning, "Failed to start application: " + ex.Message );
 			}
 		}
 
@@ -91,8 +91,8 @@ namespace Peripheral_FX.Updater
 				}
 				catch( Exception e )
 				{
-					WriteLog( 1, "Failed to delete the update flag. Please manually delete the file \"UpdateReady\" in the install folder." );
-					WriteLog( 1, e.Message );
+					WriteLog( LoggingLevel.Warning, "Failed to delete the update flag. Please manually delete the file \"UpdateReady\" in the install folder." );
+					WriteLog( LoggingLevel.Warning, e.Message );
 				}
 			}
 			else
@@ -110,7 +110,7 @@ namespace Peripheral_FX.Updater
 			}
 
 			// Backup Installation
-			WriteLog( 2, "Cleaning up old backups" );
+			WriteLog( LoggingLevel.Info, "Cleaning up old backups" );
 			CurrentState = State.CleaningOldBackups;
 
 			string[] backupDirectories = Directory.GetDirectories( AppDomain.CurrentDomain.BaseDirectory );
@@ -130,12 +130,12 @@ namespace Peripheral_FX.Updater
 				}
 				catch( Exception ex )
 				{
-					WriteLog( 1, "Failed to delete backup directory: " + lastChecked );
-					WriteLog( 1, ex.Message );
+					WriteLog( LoggingLevel.Warning, "Failed to delete backup directory: " + lastChecked );
+					WriteLog( LoggingLevel.Warning, ex.Message );
 				}
 			}
 
-			WriteLog( 2, "Backing up current installation." );
+			WriteLog( LoggingLevel.Info, "Backing up current installation." );
 			CurrentState = State.BackingUpCurrentInstall;
 
 			BackupFolderPath = AppDomain.CurrentDomain.BaseDirectory + @"Backup-" + DateTime.Now.ToString( "yyyyMMdd-HHmmss" );
@@ -146,8 +146,8 @@ namespace Peripheral_FX.Updater
 			}
 			catch ( Exception ex )
 			{
-				WriteLog( 0, "Failed to create backup folder." );
-				WriteLog( 0, ex.Message );
+				WriteLog( LoggingLevel.Error, "Failed to create backup folder." );
+				WriteLog( LoggingLevel.Error, ex.Message );
 				CurrentState = State.BackupFailed;
 
 				HandleFailure();
@@ -162,8 +162,8 @@ namespace Peripheral_FX.Updater
 			}
 			catch( Exception ex )
 			{
-				WriteLog( 0, "Failed to back up Devices folder." );
-				WriteLog( 0, ex.Message );
+				WriteLog( LoggingLevel.Error, "Failed to back up Devices folder." );
+				WriteLog( LoggingLevel.Error, ex.Message );
 				CurrentState = State.BackupFailed;
 
 				HandleFailure();
@@ -176,27 +176,27 @@ namespace Peripheral_FX.Updater
 			}
 			catch ( Exception ex )
 			{
-				WriteLog( 1, "Failed to delete Devices folder." );
-				WriteLog( 1, ex.Message );
+				WriteLog( LoggingLevel.Warning, "Failed to delete Devices folder." );
+				WriteLog( LoggingLevel.Warning, ex.Message );
 			}
 
-			string[] InsallationFiles = null;
+			string[] InstallationFiles = null;
 			try
 			{
-				InsallationFiles = Directory.GetFiles( AppDomain.CurrentDomain.BaseDirectory );
+				InstallationFiles = Directory.GetFiles( AppDomain.CurrentDomain.BaseDirectory );
 			}
 			catch( Exception ex )
 			{
-				WriteLog( 0, "Failed to enumerate files in the install directory." );
-				WriteLog( 0, ex.Message );
+				WriteLog( LoggingLevel.Error, "Failed to enumerate files in the install directory." );
+				WriteLog( LoggingLevel.Error, ex.Message );
 				CurrentState = State.BackupFailed;
 
 				HandleFailure();
 				return;
 			}
-			if( InsallationFiles == null || InsallationFiles.Count() == 0 )
+			if( InstallationFiles == null || InstallationFiles.Count() == 0 )
 			{
-				WriteLog( 0, "Failed to enumerate files in the install directory." );
+				WriteLog( LoggingLevel.Error, "Failed to enumerate files in the install directory." );
 				CurrentState = State.BackupFailed;
 
 				HandleFailure();
@@ -205,7 +205,7 @@ namespace Peripheral_FX.Updater
 
 			try
 			{
-				foreach( string file in InsallationFiles )
+				foreach( string file in InstallationFiles )
 				{
 					string filename = Path.GetFileName( file );
 
@@ -221,8 +221,8 @@ namespace Peripheral_FX.Updater
 			}
 			catch( Exception ex )
 			{
-				WriteLog( 0, "Failed to back up all files. Please ensure PeriFX is not currently running." );
-				WriteLog( 0, ex.Message );
+				WriteLog( LoggingLevel.Error, "Failed to back up all files. Please ensure PeriFX is not currently running." );
+				WriteLog( LoggingLevel.Error, ex.Message );
 				CurrentState = State.BackupFailed;
 
 				HandleFailure();
@@ -232,15 +232,15 @@ namespace Peripheral_FX.Updater
 			// Extract Update
 			CurrentState = State.Extracting;
 
-			WriteLog( 2, "Extracting archive " + AppDomain.CurrentDomain.BaseDirectory + latestVersionFilename );
+			WriteLog( LoggingLevel.Info, "Extracting archive " + AppDomain.CurrentDomain.BaseDirectory + latestVersionFilename );
 			try
 			{
 				ZipFile.ExtractToDirectory( AppDomain.CurrentDomain.BaseDirectory + latestVersionFilename, AppDomain.CurrentDomain.BaseDirectory );
 			}
 			catch( Exception ex )
 			{
-				WriteLog( 0, "Failed to extract archive " + AppDomain.CurrentDomain.BaseDirectory + latestVersionFilename );
-				WriteLog( 0, ex.Message );
+				WriteLog( LoggingLevel.Error, "Failed to extract archive " + AppDomain.CurrentDomain.BaseDirectory + latestVersionFilename );
+				WriteLog( LoggingLevel.Error, ex.Message );
 				CurrentState = State.ExtractionFailed;
 
 				HandleFailure();
@@ -250,23 +250,23 @@ namespace Peripheral_FX.Updater
 			// Cleanup
 			CurrentState = State.CleaningUp;
 
-			WriteLog( 2, "Cleaning up" );
+			WriteLog( LoggingLevel.Info, "Cleaning up" );
 			try
 			{
 				File.Delete( AppDomain.CurrentDomain.BaseDirectory + latestVersionFilename );
 			}
 			catch ( Exception ex )
 			{
-				WriteLog( 1, "Failed to delete update archive. This can be deleted manually, or it will be cleaned up after the next automatic update." );
-				WriteLog( 1, ex.Message );
+				WriteLog( LoggingLevel.Warning, "Failed to delete update archive. This can be deleted manually, or it will be cleaned up after the next automatic update." );
+				WriteLog( LoggingLevel.Warning, ex.Message );
 			}
 
 			// Finish
 			CurrentState = State.Finished;
 
-			WriteLog( 2, "---------" );
-			WriteLog( 2, "All done!" );
-			WriteLog( 2, "Launching Peripheral FX." );
+			WriteLog( LoggingLevel.Info, "---------" );
+			WriteLog( LoggingLevel.Info, "All done!" );
+			WriteLog( LoggingLevel.Info, "Launching Peripheral FX." );
 
 			ThisWindow.Dispatcher.Invoke( () =>
 			{
@@ -282,18 +282,18 @@ namespace Peripheral_FX.Updater
 			{
 				case State.UpdateFlagNotFound:
 					{
-						WriteLog( 1, "--------------" );
-						WriteLog( 1, "Update failed." );
-						WriteLog( 2, "The update flag was not found." );
+						WriteLog( LoggingLevel.Warning, "--------------" );
+						WriteLog( LoggingLevel.Warning, "Update failed." );
+						WriteLog( LoggingLevel.Info, "The update flag was not found." );
 
 						break;
 					}
 				case State.UpdateFileNotFound:
 					{
-						WriteLog( 1, "--------------" );
-						WriteLog( 1, "Update failed." );
-						WriteLog( 2, "The update file was not found." );
-						WriteLog( 2, "Please download the update from within Peripheral FX once again." );
+						WriteLog( LoggingLevel.Warning, "--------------" );
+						WriteLog( LoggingLevel.Warning, "Update failed." );
+						WriteLog( LoggingLevel.Info, "The update file was not found." );
+						WriteLog( LoggingLevel.Info, "Please download the update from within Peripheral FX once again." );
 
 						try
 						{
@@ -301,8 +301,8 @@ namespace Peripheral_FX.Updater
 						}
 						catch
 						{ 
-							WriteLog( 1, "Failed to delete Update data. To delete it manually, please delete the following file:" );
-							WriteLog( 1, AppDomain.CurrentDomain.BaseDirectory + "UpdateReady" );
+							WriteLog( LoggingLevel.Warning, "Failed to delete Update data. To delete it manually, please delete the following file:" );
+							WriteLog( LoggingLevel.Warning, AppDomain.CurrentDomain.BaseDirectory + "UpdateReady" );
 						}
 
 						break;
@@ -326,9 +326,9 @@ namespace Peripheral_FX.Updater
 		private bool RollBackInstallation()
 		{
 			CurrentState = State.RollingBack;
-			WriteLog( 1, "--------------" );
-			WriteLog( 1, "Update failed." );
-			WriteLog( 1, "Rolling back changes." );
+			WriteLog( LoggingLevel.Warning, "--------------" );
+			WriteLog( LoggingLevel.Warning, "Update failed." );
+			WriteLog( LoggingLevel.Warning, "Rolling back changes." );
 			
 			try
 			{
@@ -350,8 +350,8 @@ namespace Peripheral_FX.Updater
 			}
 			catch ( Exception ex )
 			{
-				WriteLog( 0, "Failed to roll back changes. Please manually restore files from " + BackupFolderPath );
-				WriteLog( 0, ex.Message );
+				WriteLog( LoggingLevel.Error, "Failed to roll back changes. Please manually restore files from " + BackupFolderPath );
+				WriteLog( LoggingLevel.Error, ex.Message );
 
 				return false;
 			}
@@ -372,14 +372,14 @@ namespace Peripheral_FX.Updater
 			}
 			catch ( Exception ex )
 			{
-				WriteLog( 0, "Failed to roll back changes. Please manually restore files from " + BackupFolderPath );
-				WriteLog( 0, ex.Message );
+				WriteLog( LoggingLevel.Error, "Failed to roll back changes. Please manually restore files from " + BackupFolderPath );
+				WriteLog( LoggingLevel.Error, ex.Message );
 
 				return false;
 			}
 
-			WriteLog( 1, "Please ensure you have permissions in the folder where this is installed." );
-			WriteLog( 1, "Your existing installation has been restored." );
+			WriteLog( LoggingLevel.Warning, "Please ensure you have permissions in the folder where this is installed." );
+			WriteLog( LoggingLevel.Warning, "Your existing installation has been restored." );
 
 			return true;
 		}
@@ -395,13 +395,13 @@ namespace Peripheral_FX.Updater
 
 			switch( level )
 			{
-				case 0:
+				case LoggingLevel.Error:
 					lineHeader = "Error   :";
 					break;
-				case 1:
+				case LoggingLevel.Warning:
 					lineHeader = "Warning :";
 					break;
-				case 2:
+				case LoggingLevel.Info:
 					lineHeader = "Info    :";
 					break;
 			}
@@ -439,7 +439,7 @@ namespace Peripheral_FX.Updater
 
 			if( !dir.Exists )
 			{
-				Logger.WriteLine( 0, "Directory does not exist: " + sourceDirName );
+				Logger.WriteLine( LoggingLevel.Error, "Directory does not exist: " + sourceDirName );
 				return;
 			}
 
