@@ -23,7 +23,7 @@ namespace Peripheral_FX
 
             int row = 0;
             //Create the label for the layer name
-            Label label0 = new Label()
+            Label layerNameLabel = new Label()
             {
                 Margin = new Thickness(0, row * 24, 5, 0),
                 HorizontalAlignment = HorizontalAlignment.Right,
@@ -32,11 +32,11 @@ namespace Peripheral_FX
                 Style = (Style)FindResource("LabelStyle"),
                 Content = "Layer Name: "
             };
-            Grid.SetColumn(label0, 0);
-            LayerPropertiesGridControls.Add(label0);
+            Grid.SetColumn(layerNameLabel, 0);
+            LayerPropertiesGridControls.Add(layerNameLabel);
 
             //Create the textbox for the label name
-            TextBox textbox0 = new TextBox()
+            TextBox layerNameTextBox = new TextBox()
             {
                 Margin = new Thickness(5, (row * 24) + 3, 10, 0),
                 HorizontalAlignment = HorizontalAlignment.Stretch,
@@ -45,19 +45,19 @@ namespace Peripheral_FX
                 Style = (Style)FindResource("TextBoxStyle"),
                 Height = 22
             };
-            Grid.SetColumn(textbox0, 1);
+            Grid.SetColumn(layerNameTextBox, 1);
             // Two-way binding to the layer's Name, which changes the layer directly.
-            textbox0.SetBinding(TextBox.TextProperty, new Binding()
+            layerNameTextBox.SetBinding(TextBox.TextProperty, new Binding()
             {
                 Path = new System.Windows.PropertyPath("Name", null),
                 Source = layer,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged//Otherwise it is only updated on lostFocus, other properties are actively updating
             });
-            LayerPropertiesGridControls.Add(textbox0);
+            LayerPropertiesGridControls.Add(layerNameTextBox);
             row++;
 
             //Create the label for the effect select
-            Label label1 = new Label()
+            Label effectLabel = new Label()
             {
                 Margin = new Thickness(0, row * 24, 5, 0),
                 HorizontalAlignment = HorizontalAlignment.Right,
@@ -66,11 +66,11 @@ namespace Peripheral_FX
                 Style = (Style)FindResource("LabelStyle"),
                 Content = "Effect: "
             };
-            Grid.SetColumn(label1, 0);
-            LayerPropertiesGridControls.Add(label1);
+            Grid.SetColumn(effectLabel, 0);
+            LayerPropertiesGridControls.Add(effectLabel);
 
             //Create the combobox for choosing the layer effect type
-            ComboBox combobox0 = new ComboBox()
+            ComboBox effectComboBox = new ComboBox()
             {
                 Margin = new Thickness(5, (row * 24) + 3, 10, 0),
                 HorizontalAlignment = HorizontalAlignment.Stretch,
@@ -79,22 +79,22 @@ namespace Peripheral_FX
                 Style = (Style)FindResource("ComboBoxStyle"),
                 Height = 22
             };
-            Grid.SetColumn(combobox0, 1);
+            Grid.SetColumn(effectComboBox, 1);
             // Only these three effect types are offered. A layer whose Type is something else
             // shows no selected item.
-            combobox0.Items.Add(LayerEffect.Fill);
-            combobox0.Items.Add(LayerEffect.RandomLights);
-            combobox0.Items.Add(LayerEffect.Spectrograph);
+            effectComboBox.Items.Add(LayerEffect.Fill);
+            effectComboBox.Items.Add(LayerEffect.RandomLights);
+            effectComboBox.Items.Add(LayerEffect.Spectrograph);
 
-            combobox0.SetBinding(ComboBox.SelectedItemProperty, new Binding()
+            effectComboBox.SetBinding(ComboBox.SelectedItemProperty, new Binding()
             {
                 Path = new System.Windows.PropertyPath("Type", null),
                 Source = layer.Effect
             });
             // The handler is attached after the binding, so the initial value set by the binding
             // does not fire it. A user change reloads the panels for the new effect.
-            combobox0.SelectionChanged += LayerEffectComboBox_SelectionChanged;
-            LayerPropertiesGridControls.Add(combobox0);
+            effectComboBox.SelectionChanged += LayerEffectComboBox_SelectionChanged;
+            LayerPropertiesGridControls.Add(effectComboBox);
             row++;            
 
             return LayerPropertiesGridControls;

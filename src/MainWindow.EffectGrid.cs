@@ -30,19 +30,18 @@ namespace Peripheral_FX
             // Returns an empty list when the effect type is neither Spectrograph nor RandomLights.
             // The caller gets no controls and no error.
             var controls = new List<System.Windows.Controls.Control>();
-            int column = 0;
+            int row = 0;
 
-            // Despite its name, column counts rows. No control gets Grid.Row, so each row's
-            // vertical position comes only from a top margin of column * 24. For example, the
-            // third row (column = 2) sits 48 px down. Incrementing column after each row is what
-            // keeps rows from overlapping.
+            // No control gets Grid.Row, so each row's vertical position comes only from a top
+            // margin of row * 24. For example, the third row (row = 2) sits 48 px down.
+            // Incrementing row after each row is what keeps rows from overlapping.
             if (layer.Effect.Type == LayerEffect.Spectrograph)
             {
                 #region Adds Bins per Point
 
                 var binOffset = new Label()
                 {
-                    Margin = new Thickness(0, column * 24, 0, 0),
+                    Margin = new Thickness(0, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -57,7 +56,7 @@ namespace Peripheral_FX
 
                 var binOffsetValue = new System.Windows.Controls.ComboBox()
                 {
-                    Margin = new Thickness(5, column * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     VerticalContentAlignment = System.Windows.VerticalAlignment.Center,
@@ -89,12 +88,12 @@ namespace Peripheral_FX
 
                 controls.Add(binOffsetValue);
 
-                column++;
+                row++;
                 #endregion
                 #region Adds Decibel Range
                 var decibelRangeLabel = new Label()
                 {
-                    Margin = new Thickness(0, column * 24, 0, 0),
+                    Margin = new Thickness(0, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -111,7 +110,7 @@ namespace Peripheral_FX
                 // limits the other, so low can be set above high.
                 var decibelRangeLowValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(5, column * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = -120,
@@ -131,7 +130,7 @@ namespace Peripheral_FX
 
                 var decibelRangeOffset = new Label()
                 {
-                    Margin = new Thickness(0, column * 24, 0, 0),
+                    Margin = new Thickness(0, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center,
@@ -148,7 +147,7 @@ namespace Peripheral_FX
                 // label in column 2 rather than a label in column 0.
                 var decibelRangeHighValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(0, column * 24 + 2, 0, 0),
+                    Margin = new Thickness(0, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = -120,
@@ -162,12 +161,12 @@ namespace Peripheral_FX
 
                 controls.Add(decibelRangeHighValue);
 
-                column++;
+                row++;
                 #endregion
                 #region Adds Frequency Range
                 var frequencyRangeLabel = new Label()
                 {
-                    Margin = new Thickness(4, column * 24, 0, 0),
+                    Margin = new Thickness(4, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -181,7 +180,7 @@ namespace Peripheral_FX
 
                 var frequencyRangeLowValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(5, column * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = 0,
@@ -198,7 +197,7 @@ namespace Peripheral_FX
 
                 var frequencyRangeOffset = new Label()
                 {
-                    Margin = new Thickness(0, column * 24, 0, 0),
+                    Margin = new Thickness(0, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center,
@@ -216,7 +215,7 @@ namespace Peripheral_FX
                 // other.
                 var frequencyRangeHighValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(0, column * 24 + 2, 0, 0),
+                    Margin = new Thickness(0, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = 10,
@@ -231,12 +230,12 @@ namespace Peripheral_FX
 
                 controls.Add(frequencyRangeHighValue);
 
-                column++;
+                row++;
                 #endregion
                 #region Adds Logarithmic Checkboxes
                 var logarithmicElements = new CheckBox()
                 {
-                    Margin = new Thickness(4, column * 24 + 5, 0, 0),
+                    Margin = new Thickness(4, row * 24 + 5, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -252,7 +251,7 @@ namespace Peripheral_FX
 
                 var logarithmicFrequency = new CheckBox()
                 {
-                    Margin = new Thickness(4, column * 24 + 5, 0, 0),
+                    Margin = new Thickness(4, row * 24 + 5, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -268,11 +267,11 @@ namespace Peripheral_FX
                 controls.Add(logarithmicFrequency);
 
                 //Amplify Factor
-                column++;
+                row++;
 
                 var boostHigherFrequencies = new CheckBox()
                 {
-                    Margin = new Thickness(4, column * 24 + 5, 0, 0),
+                    Margin = new Thickness(4, row * 24 + 5, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -288,7 +287,7 @@ namespace Peripheral_FX
 
                 var boostAmountLabel = new Label()
                 {
-                    Margin = new Thickness(4, column * 24, 0, 0),
+                    Margin = new Thickness(4, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -303,7 +302,7 @@ namespace Peripheral_FX
                 // Boost amount is limited to 1..100, so a value of zero cannot be entered here.
                 var boostAmountValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(0, column * 24 + 2, 0, 0),
+                    Margin = new Thickness(0, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = 1,
@@ -318,11 +317,11 @@ namespace Peripheral_FX
                 controls.Add(boostAmountValue);
 
                 //Fading Checkboxes
-                column++;
+                row++;
 
                 var fadingElements = new CheckBox()
                 {
-                    Margin = new Thickness(4, column * 24 + 5, 0, 0),
+                    Margin = new Thickness(4, row * 24 + 5, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -339,7 +338,7 @@ namespace Peripheral_FX
                 //Fade Amount
                 var fadeTimeLabel = new Label()
                 {
-                    Margin = new Thickness(4, column * 24, 0, 0),
+                    Margin = new Thickness(4, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -354,7 +353,7 @@ namespace Peripheral_FX
                 // Fade time in milliseconds, 0..2000 in steps of 10. Zero is allowed.
                 var fadeTimeValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(0, column * 24 + 2, 0, 0),
+                    Margin = new Thickness(0, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = 0,
@@ -369,12 +368,12 @@ namespace Peripheral_FX
 
                 controls.Add(fadeTimeValue);
 
-                column++;
+                row++;
 
                 //Slope
                 var slopeLabel = new Label()
                 {
-                    Margin = new Thickness(4, column * 24, 0, 0),
+                    Margin = new Thickness(4, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -390,7 +389,7 @@ namespace Peripheral_FX
                 // 1.3 after 13 clicks up from zero.
                 var slopeValue = new DoubleUpDown()
                 {
-                    Margin = new Thickness(0, column * 24 + 2, 0, 0),
+                    Margin = new Thickness(0, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = 0,
@@ -406,22 +405,22 @@ namespace Peripheral_FX
                 controls.Add(slopeValue);
 
                 // This final increment is unused inside the Spectrograph branch, but it keeps
-                // column equal to the number of rows built.
-                column++;
+                // row equal to the number of rows built.
+                row++;
                 #endregion
             }
 
             
 
             // This check is separate from the Spectrograph one, but a single Type value can match
-            // only one of them. So column starts again at 0 here, and random-light rows begin at
+            // only one of them. So row starts again at 0 here, and random-light rows begin at
             // the top.
             if (layer.Effect.Type == LayerEffect.RandomLights)
             {
                 #region Color A
                 var colorALabel = new Label()
                 {
-                    Margin = new Thickness(4, (column) * 24, 0, 0),
+                    Margin = new Thickness(4, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -437,7 +436,7 @@ namespace Peripheral_FX
                 // Column 2 is left empty here, and the label is in column 0.
                 var colAToggle = new CheckBox()
                 {
-                    Margin = new Thickness(4, (column) * 24, 0, 0),
+                    Margin = new Thickness(4, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Style = (Style)FindResource("ToggleSwitchCheckBoxDefinedRandom")
@@ -458,7 +457,7 @@ namespace Peripheral_FX
 
                 var colAPalette = new ColorPicker()
                 {
-                    Margin = new Thickness(5, (column) * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     ColorMode = Xceed.Wpf.Toolkit.ColorMode.ColorCanvas,
@@ -493,7 +492,7 @@ namespace Peripheral_FX
 
                 var colAButton = new Button()
                 {
-                    Margin = new Thickness(5, (column) * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Content = "Edit ->",
@@ -522,12 +521,12 @@ namespace Peripheral_FX
 
                 controls.Add(colAButton);
 
-                column++;
+                row++;
                 #endregion
                 #region Color B
                 var colorBLabel = new Label()
                 {
-                    Margin = new Thickness(4, (column) * 24, 0, 0),
+                    Margin = new Thickness(4, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -541,7 +540,7 @@ namespace Peripheral_FX
 
                 var colorBToggle = new CheckBox()
                 {
-                    Margin = new Thickness(4, (column) * 24, 0, 0),
+                    Margin = new Thickness(4, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Style = (Style)FindResource("ToggleSwitchCheckBoxDefinedRandom")
@@ -561,7 +560,7 @@ namespace Peripheral_FX
 
                 var colBPalette = new ColorPicker()
                 {
-                    Margin = new Thickness(5, (column) * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     ColorMode = Xceed.Wpf.Toolkit.ColorMode.ColorCanvas,
@@ -594,7 +593,7 @@ namespace Peripheral_FX
 
                 var colBButton = new Button()
                 {
-                    Margin = new Thickness(5, (column) * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Content = "Edit ->",
@@ -617,13 +616,13 @@ namespace Peripheral_FX
 
                 controls.Add(colBButton);
 
-                column++;
+                row++;
 
                 #endregion
                 #region Solid Time
                 var solidTimeLabel = new Label()
                 {
-                    Margin = new Thickness(5, (column) * 24, 0, 0),
+                    Margin = new Thickness(5, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -641,7 +640,7 @@ namespace Peripheral_FX
                 // for both.
                 var solidTimeValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(5, (column) * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = 0,
@@ -660,12 +659,12 @@ namespace Peripheral_FX
 
                 controls.Add(solidTimeValue);
 
-                column++;
+                row++;
                 #endregion
                 #region Fade Time
                 var fadeTimeLabel = new Label()
                 {
-                    Margin = new Thickness(5, (column) * 24, 0, 0),
+                    Margin = new Thickness(5, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -679,7 +678,7 @@ namespace Peripheral_FX
 
                 var fadeTimeValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(5, (column) * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = 0,
@@ -695,12 +694,12 @@ namespace Peripheral_FX
 
                 controls.Add(fadeTimeValue);
 
-                column++;
+                row++;
                 #endregion
                 #region Frame Buffer
                 var frameBufferLabel = new Label()
                 {
-                    Margin = new Thickness(5, (column) * 24, 0, 0),
+                    Margin = new Thickness(5, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Right,
@@ -716,7 +715,7 @@ namespace Peripheral_FX
                 // because its label is split across columns 0 and 2.
                 var frameBufferValue = new IntegerUpDown()
                 {
-                    Margin = new Thickness(5, (column) * 24 + 2, 0, 0),
+                    Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     Minimum = 1,
@@ -732,11 +731,11 @@ namespace Peripheral_FX
 
                 controls.Add(frameBufferValue);
 
-                // No increment follows this last row, so column ends one short of the row count in
+                // No increment follows this last row, so row ends one short of the row count in
                 // this branch.
                 var frameBufferLabel2 = new Label()
                 {
-                    Margin = new Thickness(5, (column) * 24, 0, 0),
+                    Margin = new Thickness(5, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
                     VerticalAlignment = System.Windows.VerticalAlignment.Top,
                     HorizontalContentAlignment = System.Windows.HorizontalAlignment.Left,

@@ -415,10 +415,10 @@ namespace Peripheral_FX
             // such as the ToggleSwitch disabled colours, are skipped.
             foreach (XmlTheme.ThemeColor tc in xt.Color)
             {
-                ThemeControl Control = ThemeControls.FirstOrDefault(x => x.Name == tc.Key);
-                if (Control != null)
+                ThemeControl themeControl = ThemeControls.FirstOrDefault(x => x.Name == tc.Key);
+                if (themeControl != null)
                 {
-                    ((SolidColorBrush)FindResource(Control.BrushName)).Color = String2Color(tc.Value);
+                    ((SolidColorBrush)FindResource(themeControl.BrushName)).Color = String2Color(tc.Value);
                 }
             }
             Settings.LastTheme = lt.Name;

@@ -26,7 +26,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
-using Colours = System.Windows.Media.Colors;
+using Colors = System.Windows.Media.Colors;
 using SolidColorBrush = System.Windows.Media.SolidColorBrush;
 using Geometry = System.Windows.Media.Geometry;
 
@@ -409,10 +409,10 @@ namespace Peripheral_FX {
 
         private void DownloadUpdate()
         {
-            var UrlSplit1 = SelfUpdater.LatestVersionSplit[1].IndexOf('?');
+            var QueryStart = SelfUpdater.LatestVersionSplit[1].IndexOf('?');
             string UrlCut;
-            if (UrlSplit1 != -1)
-                UrlCut = SelfUpdater.LatestVersionSplit[1].Substring(0, UrlSplit1);
+            if (QueryStart != -1)
+                UrlCut = SelfUpdater.LatestVersionSplit[1].Substring(0, QueryStart);
             else
                 UrlCut = SelfUpdater.LatestVersionSplit[1];
 
@@ -453,7 +453,7 @@ namespace Peripheral_FX {
             {
                 AppMainWindow.Dispatcher.Invoke(() =>
                 {
-                    SUpdateStatusLabel.Foreground = new SolidColorBrush(Colours.Red);
+                    SUpdateStatusLabel.Foreground = new SolidColorBrush(Colors.Red);
                     SUpdateStatusLabel.Content = "Failed to prepare for update. Please ensure the folder this application is installed in is accessible.";
                 });
                 Logger.WriteLine(LoggingLevel.Error, "Failed to create UpdateReady flag: " + e.Message);
@@ -504,8 +504,7 @@ namespace Peripheral_FX {
         /// </summary>
         private void LoadDeviceImage(int deviceView = 0)
         {
-            int imgWidth;
-            LoadDeviceImage(out imgWidth, deviceView);
+            LoadDeviceImage(out _, deviceView);
         }
         #endregion
     }

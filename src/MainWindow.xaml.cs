@@ -428,8 +428,8 @@ namespace Peripheral_FX
 			{
 				if (item.GetType() == typeof(Path))
 				{
-					var key = Enum.TryParse(((Path)item).Tag.ToString(), out Keys keyId);
-					int id = key ? (int)keyId : -1;
+					bool isKey = Enum.TryParse(((Path)item).Tag.ToString(), out Keys keyId);
+					int id = isKey ? (int)keyId : -1;
 
 					if (id != -1)
 					{

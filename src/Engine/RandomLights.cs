@@ -43,7 +43,7 @@ namespace Peripheral_FX.Engine
                 FrameCount = 0;
                 // A new Random is created on each lighting step. Instances created within the same
                 // clock tick share a seed.
-                Random randomer = new Random();
+                Random random = new Random();
 
                 // This loop attempts to find an available key from all the keys.
                 // It gives up after 10 attempts.
@@ -79,7 +79,7 @@ namespace Peripheral_FX.Engine
                 // this step.
                 while (attemptCount < 10)
                 {
-                    keyIndex = randomer.Next(0, layer.Pixels.Count());
+                    keyIndex = random.Next(0, layer.Pixels.Count());
                     if (Keys[keyIndex].AnimationFinished)
                     {
                         // Determine the start color.
@@ -94,10 +94,10 @@ namespace Peripheral_FX.Engine
                             Pixel.LColor startColorUpper = new Pixel.LColor(layer.Color.RLStartColorUpper);
                             // Each channel is picked between its two bounds, both included.
                             startColor = System.Windows.Media.Color.FromArgb(
-                                RandomChannel(randomer, startColorLower.Alpha, startColorUpper.Alpha),
-                                RandomChannel(randomer, startColorLower.Red, startColorUpper.Red),
-                                RandomChannel(randomer, startColorLower.Green, startColorUpper.Green),
-                                RandomChannel(randomer, startColorLower.Blue, startColorUpper.Blue));
+                                RandomChannel(random, startColorLower.Alpha, startColorUpper.Alpha),
+                                RandomChannel(random, startColorLower.Red, startColorUpper.Red),
+                                RandomChannel(random, startColorLower.Green, startColorUpper.Green),
+                                RandomChannel(random, startColorLower.Blue, startColorUpper.Blue));
                         }
 
                         // Determine the end color.
@@ -111,10 +111,10 @@ namespace Peripheral_FX.Engine
                             Pixel.LColor endColorLower = new Pixel.LColor(layer.Color.RLEndColorLower);
                             Pixel.LColor endColorUpper = new Pixel.LColor(layer.Color.RLEndColorUpper);
                             endColor = System.Windows.Media.Color.FromArgb(
-                                RandomChannel(randomer, endColorLower.Alpha, endColorUpper.Alpha),
-                                RandomChannel(randomer, endColorLower.Red, endColorUpper.Red),
-                                RandomChannel(randomer, endColorLower.Green, endColorUpper.Green),
-                                RandomChannel(randomer, endColorLower.Blue, endColorUpper.Blue));
+                                RandomChannel(random, endColorLower.Alpha, endColorUpper.Alpha),
+                                RandomChannel(random, endColorLower.Red, endColorUpper.Red),
+                                RandomChannel(random, endColorLower.Green, endColorUpper.Green),
+                                RandomChannel(random, endColorLower.Blue, endColorUpper.Blue));
                         }
 
                         // Set the key to animate at a random color
@@ -169,9 +169,9 @@ namespace Peripheral_FX.Engine
         /// A value from the lower bound to the upper bound, both included; bounds given the other
         /// way round are swapped.
         /// </summary>
-        private static byte RandomChannel(Random randomer, byte lower, byte upper)
+        private static byte RandomChannel(Random random, byte lower, byte upper)
         {
-            return (byte)randomer.Next(Math.Min(lower, upper), Math.Max(lower, upper) + 1);
+            return (byte)random.Next(Math.Min(lower, upper), Math.Max(lower, upper) + 1);
         }
     }
 }

@@ -176,7 +176,7 @@ namespace Peripheral_FX.Engine
         /// One instance is shared by every device thread. Its fade state is kept per layer, but its
         /// LastCoordinate is not per device.
         /// </summary>
-        private Spectrograph TestSpectro = new Spectrograph();
+        private Spectrograph Spectrograph = new Spectrograph();
 
         public Renderer()
         {
@@ -276,7 +276,7 @@ namespace Peripheral_FX.Engine
                     case LayerEffect.Spectrograph:
                         // The spectrograph only returns fade keys. The color animation below then
                         // uses them, so drawn stays false.
-                        s = TestSpectro.ProcessFftData(ref layer, dev.Device.physical.width, dev.Device.physical.height, dev.Device.Name);
+                        s = Spectrograph.ProcessFftData(ref layer, dev.Device.physical.width, dev.Device.physical.height, dev.Device.Name);
                         break;
                     case LayerEffect.RandomLights:
                         // RandomLights state is created lazily and kept on the layer, so its
