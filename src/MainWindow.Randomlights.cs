@@ -20,8 +20,8 @@ namespace Peripheral_FX
             if (layer.Color.RLStartColorLower == null) { layer.Color.RLStartColorLower = "#FF000000"; }
             if (layer.Color.RLStartColorUpper == null) { layer.Color.RLStartColorUpper = "#FFFFFFFF"; }
 
-            RandomLightsOldLower.Text = string.Copy(layer.Color.RLStartColorLower);
-            RandomLightsOldUpper.Text = string.Copy(layer.Color.RLStartColorUpper);
+            RandomLightsOldLower.Text = layer.Color.RLStartColorLower;
+            RandomLightsOldUpper.Text = layer.Color.RLStartColorUpper;
             RandomLightsEditing.Text = "Start";
 
             // Locks the rest of the editor so the selected layer cannot change while the sliders
@@ -46,8 +46,8 @@ namespace Peripheral_FX
             if (layer.Color.RLEndColorUpper == null) { layer.Color.RLEndColorUpper = "#FFFFFFFF"; }
 
 
-            RandomLightsOldLower.Text = string.Copy(layer.Color.RLEndColorLower);
-            RandomLightsOldUpper.Text = string.Copy(layer.Color.RLEndColorUpper);
+            RandomLightsOldLower.Text = layer.Color.RLEndColorLower;
+            RandomLightsOldUpper.Text = layer.Color.RLEndColorUpper;
             RandomLightsEditing.Text = "End";
 
             ToggleUIForRandomLights(true);

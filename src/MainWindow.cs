@@ -382,7 +382,6 @@ namespace Peripheral_FX {
                 // Something happened
                 Logger.WriteLineMultiple(LoggingLevel.Error, LongResult);
             }
-            return;
         }
 
         private void UpdateButton_Click(object sender, RoutedEventArgs e)

@@ -287,7 +287,7 @@ namespace Peripheral_FX
 				deviceCount++;
 			}
 
-			var b = new Binding { Path = new PropertyPath("") { }, Source = DeviceButtons };
+			var b = new Binding { Path = new PropertyPath(""), Source = DeviceButtons };
 			DevicesItemsControl.SetBinding(ItemsControl.ItemsSourceProperty, b);
 		}
 
@@ -370,8 +370,7 @@ namespace Peripheral_FX
 					// Rendered by the same rules.
 					if (Engine.Properties.Devices.CorsairDevices[Engine.Properties.SelectedDeviceId].Type != DeviceType.Keyboard)
 					{
-						var thisKeyId2 = (Keys)Enum.Parse(typeof(Keys), thisKey.Tag.ToString());
-						int selectedIndex = Array.FindIndex(Engine.Properties.Devices.CorsairDevices[Engine.Properties.SelectedDeviceId].layout[0].key, x => x.id == (int)thisKeyId2);
+						int selectedIndex = Array.FindIndex(Engine.Properties.Devices.CorsairDevices[Engine.Properties.SelectedDeviceId].layout[0].key, x => x.id == (int)thisKeyId);
 
 						// When the key is already in the state asked for, nothing is written back.
 						if (list.Contains(selectedIndex) && add == false)
@@ -460,7 +459,7 @@ namespace Peripheral_FX
 								var pixel = dev.Rendered[index];
 								if (rect.Tag.ToString() == corsairKey.name)
 								{
-									rect.Fill = new SolidColorBrush(new Pixel.LColor((byte)(pixel.Color.Alpha * alpha), (byte)pixel.Color.Red, (byte)pixel.Color.Green, (byte)pixel.Color.Blue));
+									rect.Fill = new SolidColorBrush(new Pixel.LColor((byte)(pixel.Color.Alpha * alpha), pixel.Color.Red, pixel.Color.Green, pixel.Color.Blue));
 								}
 							}
 						}
@@ -533,7 +532,6 @@ namespace Peripheral_FX
 			if (LayersListBox.SelectedIndex != -1)
 			{
 				var dev = Engine.Properties.Renderer.Devices.FirstOrDefault(x => x.Device.Name == Engine.Properties.SelectedDeviceName);
-				var list = dev.Profile.Layer[LayersListBox.SelectedIndex].Effect.SelectedKeys.ToList();
 
 				// The keys as they were when the drag began are kept so the drag can be worked out
 				// against that starting set.
@@ -571,8 +569,6 @@ namespace Peripheral_FX
 			DeviceMouseDown = false;
 			DeviceDisplayGrid.ReleaseMouseCapture();
 			DeviceSelectionBox.Visibility = Visibility.Hidden;
-			var mouseUpPoint = e.GetPosition(DeviceDisplayGrid);
-			var mouseUpPointHidden = e.GetPosition(DeviceImageGrid);
 		}
 
 		private void DeviceImageGrid_MouseMove(object sender, MouseEventArgs e)

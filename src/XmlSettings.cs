@@ -58,7 +58,7 @@ namespace Peripheral_FX
         /// </summary>
         public int CalculateFrameTime(double LastFrameTime, double TargetFramerate)
         {
-            return (int)(((1000 / TargetFramerate) - LastFrameTime));
+            return (int)(1000 / TargetFramerate - LastFrameTime);
         }
     }
 

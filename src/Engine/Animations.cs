@@ -714,11 +714,10 @@ namespace Peripheral_FX.Engine
             /// </summary>
             private static LColor WeightedBlend(LColor a, double blendPercent, LColor b)
             {
-                byte red = 0; byte green = 0; byte blue = 0;
                 byte alpha = (byte)(a.Alpha - (a.Alpha - b.Alpha) * blendPercent);
-                red = (byte)(a.Red - (a.Red - b.Red) * blendPercent);
-                green = (byte)(a.Green - (a.Green - b.Green) * blendPercent);
-                blue = (byte)(a.Blue - (a.Blue - b.Blue) * blendPercent);
+                byte red = (byte)(a.Red - (a.Red - b.Red) * blendPercent);
+                byte green = (byte)(a.Green - (a.Green - b.Green) * blendPercent);
+                byte blue = (byte)(a.Blue - (a.Blue - b.Blue) * blendPercent);
                 return new LColor(alpha, red, green, blue);
             }
 

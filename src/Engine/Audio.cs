@@ -228,8 +228,7 @@ namespace Peripheral_FX.Engine
             {
                 // Role.Console is always used. Any failure, including having no device at all,
                 // returns null after logging.
-                MMDevice device = new MMDeviceEnumerator().GetDefaultAudioEndpoint(direction, Role.Console);
-                return device;
+                return new MMDeviceEnumerator().GetDefaultAudioEndpoint(direction, Role.Console);
             }
             catch (Exception e)
             {
@@ -245,8 +244,6 @@ namespace Peripheral_FX.Engine
         /// </summary>
         private void CaptureLoop()
         {
-            int sampleRate = WasapiCapture.WaveFormat.SampleRate;
-
             Logger.WriteLine(LoggingLevel.Debug, "Audio Capture Details");
             Logger.WriteLine(LoggingLevel.Debug, " -> Audio Device: " + (Properties.Settings.AudioCaptureFromInputDevice ? Properties.Settings.InputDevice : Properties.Settings.OutputDevice));
             Logger.WriteLine(LoggingLevel.Debug, " -> Type: " + (Properties.Settings.AudioCaptureFromInputDevice ? "Input" : "Output"));
@@ -355,8 +352,8 @@ namespace Peripheral_FX.Engine
                 {
                     // The Hann window tapers the ends of each block, which reduces spectral
                     // leakage.
-                    FftBuffer[FftPosition].X = (float)System.Convert.ToSingle(monoSample * FastFourierTransform.HannWindow(FftPosition, FftBuffer.Length));
-                    FftBuffer[FftPosition].Y = (float)0.0;
+                    FftBuffer[FftPosition].X = (float)(monoSample * FastFourierTransform.HannWindow(FftPosition, FftBuffer.Length));
+                    FftBuffer[FftPosition].Y = 0f;
                     FftPosition++;
 
                     if (FftPosition >= FftBuffer.Length)

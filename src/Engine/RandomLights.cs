@@ -79,14 +79,14 @@ namespace Peripheral_FX.Engine
                 // this step.
                 while (attemptCount < 10)
                 {
-                    keyIndex = random.Next(0, layer.Pixels.Count());
+                    keyIndex = random.Next(0, layer.Pixels.Count);
                     if (Keys[keyIndex].AnimationFinished)
                     {
                         // Determine the start color.
                         System.Windows.Media.Color startColor;
                         if (layer.Color.RLStartColorSet)
                         {
-                            startColor = (System.Windows.Media.Color)new Pixel.LColor(layer.Color.RLStartColor);
+                            startColor = new Pixel.LColor(layer.Color.RLStartColor);
                         }
                         else
                         {
@@ -104,7 +104,7 @@ namespace Peripheral_FX.Engine
                         System.Windows.Media.Color endColor;
                         if (layer.Color.RLEndColorSet)
                         {
-                            endColor = (System.Windows.Media.Color)new Pixel.LColor(layer.Color.RLEndColor);
+                            endColor = new Pixel.LColor(layer.Color.RLEndColor);
                         }
                         else
                         {

@@ -78,8 +78,8 @@ namespace Peripheral_FX.Engine
                 {
                     // This scales logical layout units to physical units. For example, a physical
                     // width of 450 over a logical width of 150 gives 3.0.
-                    double horizontalMultiplier = (double)dev.physical.width / (double)dev.logical.width;
-                    double verticalMultiplier = (double)dev.physical.height / (double)dev.logical.height;
+                    double horizontalMultiplier = (double)dev.physical.width / dev.logical.width;
+                    double verticalMultiplier = (double)dev.physical.height / dev.logical.height;
 
                     // One slot is kept for each of the 163 Keys values so that list index equals
                     // KeyID. Keys absent from the layout get KeyID -1 and are skipped by the
@@ -90,15 +90,13 @@ namespace Peripheral_FX.Engine
                         var matchedKey = dev.layout[0].key.SingleOrDefault(x => x.name == ((Keys)i).ToString());
                         if (matchedKey == null)
                         {
-                            Pixel empty = new Pixel(0, 0, -1, "none");
-                            keys.Add(empty);
+                            keys.Add(new Pixel(0, 0, -1, "none"));
                         }
                         else
                         {
                             KeySquare square = new KeySquare(matchedKey);
                             KeySquare.Coordinate point = square.GetPhysicalCenter(horizontalMultiplier, verticalMultiplier);
-                            Pixel converted = new Pixel(point.X, point.Y, i, matchedKey.name, square);
-                            keys.Add(converted);
+                            keys.Add(new Pixel(point.X, point.Y, i, matchedKey.name, square));
                         }
                     }
                 }
@@ -122,8 +120,8 @@ namespace Peripheral_FX.Engine
                 {
                     // Mousepads are 15 discrete strips (they are handled like they are a "keyboard" by corsair)
                     // Strip ID: 0-14, left to right
-                    double horizontalMultiplier = (double)dev.physical.width / (double)dev.logical.width;
-                    double verticalMultiplier = (double)dev.physical.height / (double)dev.logical.height;
+                    double horizontalMultiplier = (double)dev.physical.width / dev.logical.width;
+                    double verticalMultiplier = (double)dev.physical.height / dev.logical.height;
                     for (int i = 0; i < 15; i++)
                     {
                         // This requires at least 15 layout keys, each named after a Keys member.
@@ -132,15 +130,13 @@ namespace Peripheral_FX.Engine
                         var matchedKey = dev.layout[0].key.SingleOrDefault(x => x.name == thisKeyName.ToString());
                         if (matchedKey == null)
                         {
-                            Pixel empty = new Pixel(0, 0, -1, "none");
-                            keys.Add(empty);
+                            keys.Add(new Pixel(0, 0, -1, "none"));
                         }
                         else
                         {
                             KeySquare square = new KeySquare(matchedKey);
                             KeySquare.Coordinate point = square.GetPhysicalCenter(horizontalMultiplier, verticalMultiplier);
-                            Pixel converted = new Pixel(point.X, point.Y, i, matchedKey.name);
-                            keys.Add(converted);
+                            keys.Add(new Pixel(point.X, point.Y, i, matchedKey.name));
                         }
                     }
                 }
@@ -148,8 +144,8 @@ namespace Peripheral_FX.Engine
                 {
                     // Headphone stands are 9 discrete strips (they are handled like they are a "keyboard" by corsair)
                     // Strip ID: 0-8, left to right (Opposite of the order they appear through flipped XML)
-                    double horizontalMultiplier = (double)dev.physical.width / (double)dev.logical.width;
-                    double verticalMultiplier = (double)dev.physical.height / (double)dev.logical.height;
+                    double horizontalMultiplier = (double)dev.physical.width / dev.logical.width;
+                    double verticalMultiplier = (double)dev.physical.height / dev.logical.height;
                     for (int i = 0; i < 9; i++)
                     {
                         // This requires at least 9 layout keys whose names parse as Keys members.
@@ -157,15 +153,13 @@ namespace Peripheral_FX.Engine
                         var matchedKey = dev.layout[0].key.SingleOrDefault(x => x.name == thisKeyName.ToString());
                         if (matchedKey == null)
                         {
-                            Pixel empty = new Pixel(0, 0, -1, "none");
-                            keys.Add(empty);
+                            keys.Add(new Pixel(0, 0, -1, "none"));
                         }
                         else
                         {
                             KeySquare square = new KeySquare(matchedKey);
                             KeySquare.Coordinate point = square.GetPhysicalCenter(horizontalMultiplier, verticalMultiplier);
-                            Pixel converted = new Pixel(point.X, point.Y, i, matchedKey.name);
-                            keys.Add(converted);
+                            keys.Add(new Pixel(point.X, point.Y, i, matchedKey.name));
                         }
                     }
                 }
@@ -382,11 +376,9 @@ namespace Peripheral_FX.Engine
         /// </summary>
         private void ShowLivePreview(RenderDevice dev)
         {
-            // The local copy fixes which device the async UI callback shows.
-            RenderDevice thisDevice = dev;
             // InvokeAsync queues the preview on the UI thread without blocking the render
             // thread.
-            Properties.AppMainWindow.Dispatcher.InvokeAsync(() => { Properties.AppMainWindow.LiveUpdate(thisDevice); });
+            Properties.AppMainWindow.Dispatcher.InvokeAsync(() => { Properties.AppMainWindow.LiveUpdate(dev); });
         }
 
         /// <summary>

@@ -154,13 +154,11 @@ namespace Peripheral_FX.Engine
                 {
                     // The boost grows linearly with the bin's offset from the lowest bin, relative to
                     // the range width.
-                    double boostPercentage = ((double)xPosition - (double)lowestBin) / ((double)highestBin - (double)lowestBin);
-                    dB = 10 * Math.Log10(Math.Sqrt((c.X * c.X) + c.Y * c.Y));
+                    double boostPercentage = (double)(xPosition - lowestBin) / (highestBin - lowestBin);
                     dB += boostPercentage * layer.Effect.SpectroBoostAmount;
                 } else
                 {
-                    double boostPercentage = Math.Log(xPosition, deviceWidth) / ((double)highestBin - (double)lowestBin);
-                    dB = 10 * Math.Log10(Math.Sqrt((c.X * c.X) + c.Y * c.Y));
+                    double boostPercentage = Math.Log(xPosition, deviceWidth) / (highestBin - lowestBin);
                     dB += boostPercentage * layer.Effect.SpectroBoostAmount;
                 }
             }
@@ -309,7 +307,7 @@ namespace Peripheral_FX.Engine
         {
             // The first bin maps to 0, and last - 1 maps to 1. For example, with first 10, last
             // 110 and col 60, the result is 50/99, about 0.505.
-            var percent = ((double)col - (double)first) / ((double)last - 1.0d - (double)first);
+            var percent = (double)(col - first) / (last - 1 - first);
             if (layer.Effect.SpectroLogarithmicFrequency)
             {
                 if (percent == 0.0d)
