@@ -39,7 +39,7 @@ namespace Peripheral_FX
             {
                 #region Adds Bins per Point
 
-                var binOffset = new Label()
+                var binsPerPointLabel = new Label()
                 {
                     Margin = new Thickness(0, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Right,
@@ -50,11 +50,11 @@ namespace Peripheral_FX
                     Content = "Bins per Point:"
                 };
 
-                Grid.SetColumn(binOffset, 0);
+                Grid.SetColumn(binsPerPointLabel, 0);
 
-                controls.Add(binOffset);
+                controls.Add(binsPerPointLabel);
 
-                var binOffsetValue = new System.Windows.Controls.ComboBox()
+                var binsPerPointValue = new System.Windows.Controls.ComboBox()
                 {
                     Margin = new Thickness(5, row * 24 + 2, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
@@ -73,20 +73,20 @@ namespace Peripheral_FX
                     Height = 22
                 };
 
-                Grid.SetColumn(binOffsetValue, 1);
+                Grid.SetColumn(binsPerPointValue, 1);
                 // Spanning columns 1 to 3 gives the combo box the full width that the
                 // low/"to"/high triple uses on the next row.
-                Grid.SetColumnSpan(binOffsetValue, 3);
+                Grid.SetColumnSpan(binsPerPointValue, 3);
 
                 // SelectedItem matches the bound value against the boxed ints in ItemsSource. A
                 // stored value outside 1, 2, 4, 8 or 16 leaves the box with no selection shown.
-                binOffsetValue.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, new Binding()
+                binsPerPointValue.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, new Binding()
                 {
                     Path = new PropertyPath("SpectroBinsPerPoint"),
                     Source = layer.Effect
                 });
 
-                controls.Add(binOffsetValue);
+                controls.Add(binsPerPointValue);
 
                 row++;
                 #endregion
@@ -128,7 +128,7 @@ namespace Peripheral_FX
 
                 controls.Add(decibelRangeLowValue);
 
-                var decibelRangeOffset = new Label()
+                var decibelRangeToLabel = new Label()
                 {
                     Margin = new Thickness(0, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
@@ -139,9 +139,9 @@ namespace Peripheral_FX
                     Content = "to"
                 };
 
-                Grid.SetColumn(decibelRangeOffset, 2);
+                Grid.SetColumn(decibelRangeToLabel, 2);
 
-                controls.Add(decibelRangeOffset);
+                controls.Add(decibelRangeToLabel);
 
                 // Unlike the low box, this one has no left margin because it follows the "to"
                 // label in column 2 rather than a label in column 0.
@@ -195,7 +195,7 @@ namespace Peripheral_FX
 
                 controls.Add(frequencyRangeLowValue);
 
-                var frequencyRangeOffset = new Label()
+                var frequencyRangeToLabel = new Label()
                 {
                     Margin = new Thickness(0, row * 24, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch,
@@ -206,9 +206,9 @@ namespace Peripheral_FX
                     Content = "to"
                 };
 
-                Grid.SetColumn(frequencyRangeOffset, 2);
+                Grid.SetColumn(frequencyRangeToLabel, 2);
 
-                controls.Add(frequencyRangeOffset);
+                controls.Add(frequencyRangeToLabel);
 
                 // The high frequency has a minimum of 10 while the low one allows 0, so only the
                 // low end can reach zero. Both boxes step by 10 up to 20000 and do not limit each
@@ -233,7 +233,7 @@ namespace Peripheral_FX
                 row++;
                 #endregion
                 #region Adds Logarithmic Checkboxes
-                var logarithmicElements = new CheckBox()
+                var logarithmicVolume = new CheckBox()
                 {
                     Margin = new Thickness(4, row * 24 + 5, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
@@ -243,11 +243,11 @@ namespace Peripheral_FX
                     Content = "Log. Volume"
                 };
 
-                Grid.SetColumn(logarithmicElements, 1);
+                Grid.SetColumn(logarithmicVolume, 1);
 
-                logarithmicElements.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding() { Path = new PropertyPath("SpectroLogarithmicVolume"), Source = layer.Effect });
+                logarithmicVolume.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding() { Path = new PropertyPath("SpectroLogarithmicVolume"), Source = layer.Effect });
 
-                controls.Add(logarithmicElements);
+                controls.Add(logarithmicVolume);
 
                 var logarithmicFrequency = new CheckBox()
                 {
@@ -319,7 +319,7 @@ namespace Peripheral_FX
                 //Fading Checkboxes
                 row++;
 
-                var fadingElements = new CheckBox()
+                var fadeAway = new CheckBox()
                 {
                     Margin = new Thickness(4, row * 24 + 5, 0, 0),
                     HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
@@ -329,12 +329,12 @@ namespace Peripheral_FX
                     Content = "Fade Away"
                 };
 
-                Grid.SetColumn(fadingElements, 2);
-                Grid.SetColumnSpan(fadingElements, 2);
+                Grid.SetColumn(fadeAway, 2);
+                Grid.SetColumnSpan(fadeAway, 2);
 
-                fadingElements.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding() { Path = new PropertyPath("SpectroFadeAway"), Source = layer.Effect });
+                fadeAway.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding() { Path = new PropertyPath("SpectroFadeAway"), Source = layer.Effect });
 
-                controls.Add(fadingElements);
+                controls.Add(fadeAway);
                 //Fade Amount
                 var fadeTimeLabel = new Label()
                 {
